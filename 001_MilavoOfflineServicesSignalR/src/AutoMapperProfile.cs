@@ -1,0 +1,30 @@
+using AutoMapper;
+using Milavo.Offline.Services.Common.Entities;
+using Milavo.Offline.Shared.Communication.DTO;
+
+namespace Milavo.Offline.Services.SignalR;
+
+/// <summary>
+/// Each map relies on AutoMapper's convention matching, so a DTO member that has no same-named
+/// source member is left at its default unless a rule is added here.
+/// </summary>
+public class AutoMapperProfile : Profile
+{
+    public AutoMapperProfile()
+    {
+        CreateMap<User, UserDTO>();
+        CreateMap<Course, CourseDTO>();
+        CreateMap<Chapter, ChapterDTO>();
+        CreateMap<Unit, UnitDTO>();
+        CreateMap<Video, VideoDTO>();
+        CreateMap<Article, ArticleDTO>();
+        CreateMap<Attachment, AttachmentDTO>();
+        CreateMap<Account, AccountDTO>();
+        CreateMap<Game, GameDTO>();
+        CreateMap<Exam, ExamDTO>();
+        CreateMap<ExamSettings, ExamSettingsDTO>();
+        CreateMap<ExamQuestion, ExamQuestionDTO>();
+        CreateMap<CompletedUnit, CompletedUnitDTO>();
+        CreateMap<TakenExam, TakenExamDTO>();
+    }
+}

@@ -1,0 +1,102 @@
+using System.Text.Json;
+using Microsoft.Extensions.Hosting;
+using Milavo.Offline.Services.CloudClient;
+using Milavo.Offline.Services.CloudClient.Models;
+using Milavo.Offline.Services.Common.Repositories;
+using Milavo.Offline.Services.SignalR;
+using Milavo.Offline.Shared.Communication;
+using Milavo.Offline.Shared.Communication.DTO.Exams;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Milavo.Offline.Services.Background;
+
+/// <summary>
+/// Sends queued exam results to the cloud one file at a time, deleting each file only after the
+/// post returns.
+/// </summary>
+public class ExamQService : BackgroundService
+{
+    private readonly NotificationService _notificationService;
+    readonly IServiceScopeFactory _scopeFactory;
+    private readonly HttpClient _httpClient;
+
+    public ExamQService(NotificationService notificationService, IServiceScopeFactory scopeFactory)
+    {
+        _httpClient = new HttpClient();
+        _scopeFactory = scopeFactory ?? throw new ArgumentNullException(nameof(scopeFactory));
+        _notificationService = notificationService ?? throw new ArgumentNullException(nameof(notificationService));
+    }
+
+    protected override async Task ExecuteAsync(CancellationToken stoppingToken)
+    {
+        // One scope serves the whole lifetime of the worker, so the repositories and API client
+        // resolved here are shared by every pass.
+        using var scope = _scopeFactory.CreateScope();
+        var apiService = scope.ServiceProvider.GetRequiredService<IAPIService>();
+        var accountRepository = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
+        var userRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
+        var path = $@"C:\ProgramData\Data\tenants\{TenantTools.TenantID}\exams\event-q\";
+        Directory.CreateDirectory(path);
+        while (!stoppingToken.IsCancellationRequested)
+        {
+            try
+            {
+                // Takes the newest file first by creation time, so under a backlog recent exams
+                // are sent before older ones.
+                var filePath = Directory.GetFiles(path, "*.json", SearchOption.TopDirectoryOnly)
+                    .OrderByDescending(f => new FileInfo(f).CreationTime)
+                    .FirstOrDefault();
+
+                // An empty folder is handled like a failure: the throw leads to the ten-second
+                // wait before the folder is scanned again.
+                if (filePath == null)
+                {
+                    throw new Exception("No files found");
+                }
+                
+                var fileContent = await File.ReadAllTextAsync(filePath, stoppingToken);
+                var options = new JsonSerializerOptions
+                {
+                    PropertyNameCaseInsensitive = true
+                };
+
+                var data = JsonSerializer.Deserialize<UserExamFromLocalApp>(fileContent, options);
+                if (data == null)
+                {
+                    throw new Exception("Failed to deserialize GameEventToCloud " + filePath);
+                }
+
+                var user = await userRepository.GetUserAsync(data.UserUid);
+                if(user == null)
+                {
+                    throw new Exception($"Failed to get user {data.UserUid}");
+                }
+
+                var account = await accountRepository.GetAccountAsync(user.AccountId);
+                if(account == null)
+                {
+                    throw new Exception($"Failed to get account {user.AccountId}");
+                }
+
+                // Posts are made with the token of the account's first Admin user, not the user
+                // who took the exam.
+                var mainUser = account.Users.FirstOrDefault(u => u.Type == Common.Entities.UserType.Admin);
+                if (mainUser == null)
+                {
+                    throw new Exception("Failed to get main user for account " + account.Name);
+                }
+
+                await apiService.PostUserExams(mainUser.Token, data);
+
+                // Deleting only after a successful post means a failed post leaves the file in
+                // place, so it is tried again on a later pass.
+                File.Delete(filePath);
+                await Task.Delay(TimeSpan.FromSeconds(1), stoppingToken);
+            }
+            catch
+            {
+                await Task.Delay(TimeSpan.FromSeconds(10), stoppingToken);
+            }
+        }
+    }
+}
