@@ -1,3 +1,4 @@
+using System.Text.Json;
 using AutoMapper;
 using Milavo.Offline.Services.Common.Entities;
 using Milavo.Offline.Shared.Communication.DTO;
@@ -23,7 +24,11 @@ public class AutoMapperProfile : Profile
         CreateMap<Game, GameDTO>();
         CreateMap<Exam, ExamDTO>();
         CreateMap<ExamSettings, ExamSettingsDTO>();
-        CreateMap<ExamQuestion, ExamQuestionDTO>();
+        // The entity keeps a question's answers as JSON items in the shape of ExamAnswer2DTO
+        // (t, v, score), so Answers is built from AnswersJson.
+        CreateMap<ExamQuestion, ExamQuestionDTO>()
+            .ForMember(d => d.Answers, o => o.MapFrom((s, d) => JsonSerializer.Deserialize<List<ExamAnswer2DTO>>(s.AnswersJson)));
+        CreateMap<ExamAnswer2DTO, ExamAnswerDTO>();
         CreateMap<CompletedUnit, CompletedUnitDTO>();
         CreateMap<TakenExam, TakenExamDTO>();
     }

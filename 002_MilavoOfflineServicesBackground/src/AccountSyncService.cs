@@ -53,7 +53,7 @@ namespace Milavo.Offline.Services.Background
                         // Synchronizes each account in the database together with its courses and users.
                         foreach (var account in accounts)
                         {
-                            var mainUser = account.Users.FirstOrDefault(u => u.Type == UserType.MainAccount);
+                            var mainUser = account.Users.FirstOrDefault(u => u.Type == UserType.Parent);
 
                             if (mainUser == null)
                             {
@@ -535,7 +535,7 @@ namespace Milavo.Offline.Services.Background
                                 // Update user properties
                                 user.FirstName = userResponse.FirstName;
                                 user.LastName = userResponse.LastName;
-                                user.Type = (UserType)(userResponse.TypeId ?? (int)UserType.MainAccount);
+                                user.Type = (UserType)(userResponse.TypeId ?? (int)UserType.Parent);
                                 user.Email = userResponse.Email;
                                 user.Mobile = userResponse.Mobile;
                                 user.IsMale = userResponse.IsMale ?? true;

@@ -78,9 +78,9 @@ public class ExamQService : BackgroundService
                     throw new Exception($"Failed to get account {user.AccountId}");
                 }
 
-                // Posts are made with the token of the account's first Admin user, not the user
-                // who took the exam.
-                var mainUser = account.Users.FirstOrDefault(u => u.Type == Common.Entities.UserType.Admin);
+                // Posts are made with the token of the account's first Parent user, its main user, not
+                // the user who took the exam.
+                var mainUser = account.Users.FirstOrDefault(u => u.Type == Common.Entities.UserType.Parent);
                 if (mainUser == null)
                 {
                     throw new Exception("Failed to get main user for account " + account.Name);

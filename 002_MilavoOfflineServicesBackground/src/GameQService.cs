@@ -86,7 +86,7 @@ namespace Milavo.Offline.Services.Background
                         throw new Exception($"Failed to get account {user.AccountId}");
                     }
 
-                    var mainUser = account.Users.FirstOrDefault(u => u.Type == UserType.Main);
+                    var mainUser = account.Users.FirstOrDefault(u => u.Type == UserType.Parent);
                     if (mainUser == null)
                     {
                         throw new Exception("Failed to get main user for account " + account.Name);

@@ -10,7 +10,7 @@ public class MapperProfile : Profile
     {
         // Maps cloud course models onto local entities by matching property names; each nested
         // type needs its own map so collections convert.
-        CreateMap<CoursesResponse, Course>();
+        CreateMap<CoursesResponse, Common.Entities.Course>();
         CreateMap<CloudClient.Models.Unit, Common.Entities.Unit>();
         CreateMap<CloudClient.Models.Chapter, Common.Entities.Chapter>();
         CreateMap<CloudClient.Models.Video, Common.Entities.Video>();

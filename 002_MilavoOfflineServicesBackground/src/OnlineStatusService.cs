@@ -1,5 +1,6 @@
 using Milavo.Offline.Services.SignalR;
-using Milavo.Offline.Services.SignalR.Hub;
+using Milavo.Offline.Services.SignalR.Hubs;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using System.Text.Json;
 
@@ -9,12 +10,15 @@ namespace Milavo.Offline.Services.Background
     {
         private readonly HttpClient _httpClient;
         private readonly NotificationService _notificationService;
+        private readonly string _onlineCheckUrl;
 
         public OnlineStatusService(
-            NotificationService notificationService
+            NotificationService notificationService,
+            IConfiguration configuration
         )
         {
             _httpClient = new HttpClient();
+            _onlineCheckUrl = configuration["OnlineCheckUrl"] ?? "https://8.8.8.8";
             _notificationService = notificationService ?? throw new ArgumentNullException(nameof(notificationService));
         }
 
@@ -37,7 +41,7 @@ namespace Milavo.Offline.Services.Background
             {
                 // Any response with a success code counts as online; a failed connection, timeout
                 // or certificate error counts as offline.
-                var response = await _httpClient.GetAsync("https://8.8.8.8");
+                var response = await _httpClient.GetAsync(_onlineCheckUrl);
                 return response.IsSuccessStatusCode;
             }
             catch

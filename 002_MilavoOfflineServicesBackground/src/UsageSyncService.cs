@@ -3,7 +3,8 @@ using Milavo.Offline.Services.CloudClient;
 using Milavo.Offline.Services.Common.Entities;
 using Milavo.Offline.Services.Common.Repositories;
 using Milavo.Offline.Services.SignalR;
-using Milavo.Offline.Shared.SignalR.DTO;
+using Milavo.Offline.Shared.Communication.DTO;
+using UserType = Milavo.Offline.Services.Common.Entities.UserType;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -56,7 +57,7 @@ namespace Milavo.Offline.Services.Background
                     var accounts = await accountRepository.GetAllAccountsAsync();
                     foreach (var account in accounts)
                     {
-                        var mainUser = account.Users.FirstOrDefault(u => u.Type == UserType.Main);
+                        var mainUser = account.Users.FirstOrDefault(u => u.Type == UserType.Parent);
                         if (mainUser == null)
                         {
                             _logger.LogWarning("No main user found for account " + account.Name);

@@ -47,12 +47,12 @@ public interface IAPIService
 
 #region | Service |
 
-internal class APIService : IAPIService
+internal class APIService2 : IAPIService
 {
     private readonly HttpClient _client;
     private readonly ILogger<APIService> _logger;
 
-    public APIService(HttpClient client, ILogger<APIService> logger)
+    public APIService2(HttpClient client, ILogger<APIService> logger)
     {
         _client = client;
         _logger = logger;

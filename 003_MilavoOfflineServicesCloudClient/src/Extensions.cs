@@ -1,4 +1,5 @@
 using Milavo.Offline.Shared.Communication;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Milavo.Offline.Services.CloudClient;
@@ -11,11 +12,11 @@ public static class Extensions
     /// </summary>
     public static void AddCloudClient(this IServiceCollection services)
     {
-        services.AddHttpClient<IAPIService, APIService>(client =>
+        services.AddHttpClient<IAPIService, APIService>((provider, client) =>
         {
             // BaseAddress is read once, when the client is configured, so routes in APIService are
-            // relative to the tenant API host.
-            client.BaseAddress = new Uri(TenantTools.TenantAPIHost);
+            // relative to the CloudApiHost setting, else the tenant API host.
+            client.BaseAddress = new Uri(provider.GetService<IConfiguration>()?["CloudApiHost"] ?? TenantTools.TenantAPIHost);
             client.DefaultRequestHeaders.Add("app", "local");
             client.DefaultRequestHeaders.Add("tenant", TenantTools.TenantID.ToString());
             client.DefaultRequestHeaders.Add("version", "3.0.4");

@@ -14,6 +14,7 @@ using Chapter = Milavo.Offline.Services.Common.Entities.Chapter;
 using Unit = Milavo.Offline.Services.Common.Entities.Unit;
 using Attachment = Milavo.Offline.Services.Common.Entities.Attachment;
 using Video = Milavo.Offline.Services.Common.Entities.Video;
+using UserType = Milavo.Offline.Services.Common.Entities.UserType;
 
 namespace Milavo.Offline.Services.SignalR.Hubs
 {
@@ -166,7 +167,7 @@ namespace Milavo.Offline.Services.SignalR.Hubs
 
                 await _accountRepository.SaveChangesAsync();
 
-                User mainUser = account.Users.FirstOrDefault(u => u.Type == UserType.Main);
+                User mainUser = account.Users.FirstOrDefault(u => u.Type == UserType.Parent);
 
                 // Get course updates from the cloud
                 int[] courseIds = account.Users.SelectMany(u => u.Courses).Union(account.Courses).Select(c => c.ID).ToArray();
@@ -509,7 +510,7 @@ namespace Milavo.Offline.Services.SignalR.Hubs
                 return;
             }
 
-            var mainUser = account.Users.FirstOrDefault(u => u.Type == UserType.Main);
+            var mainUser = account.Users.FirstOrDefault(u => u.Type == UserType.Parent);
             if (mainUser == null)
             {
                 return;

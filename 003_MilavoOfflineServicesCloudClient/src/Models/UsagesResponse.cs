@@ -93,3 +93,25 @@ public class ExamSettings
     [JsonPropertyName("canReturn")]
     public bool? CanReturn { get; set; }
 }
+
+
+/// <summary>
+/// A unit in the account's sync set.
+/// </summary>
+public class SyncResponse2
+{
+    [JsonPropertyName("unitID")]
+    public int UnitID { get; set; }
+}
+
+public class CompletedResponse
+{
+    [JsonPropertyName("unitID")]
+    public int UnitID { get; set; }
+
+    [JsonPropertyName("userUid")]
+    public Guid UserUID { get; set; }
+
+    [JsonPropertyName("created")]
+    public DateTime Created { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Milavo.Offline.Services.CloudClient.Models;
+
+public class CommandSyncDelete
+{
+    public int Unit { get; set; }
+}
