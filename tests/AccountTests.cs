@@ -1,0 +1,185 @@
+using System.Collections.Concurrent;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.SignalR.Client;
+using Milavo.Offline.Shared.Communication;
+using Milavo.Offline.Shared.Communication.DTO;
+using Xunit;
+
+namespace Milavo.Offline.Tests;
+
+/// <summary>
+/// A station with one client of the hub that listens to the service's pushes from the start.
+/// </summary>
+public class ClientStation : Station
+{
+    public IClient Client { get; } = NewClient();
+    public ConcurrentQueue<AccountDTO> AccountUpdates { get; } = new();
+    public ConcurrentQueue<string> FileSyncUpdates { get; } = new();
+    public bool? Online { get; private set; }
+
+    public override async Task InitializeAsync()
+    {
+        await base.InitializeAsync();
+        Client.UpdateAccount += AccountUpdates.Enqueue;
+        Client.FileSyncUpdate += FileSyncUpdates.Enqueue;
+        Client.OnlineStatus += online => Online = online;
+        await LoginAsync();
+    }
+
+    public Task<AccountDTO?> LoginAsync() => Client.AccountLoginAsync("dana@example.com", "dana-pass");
+
+    /// <summary>
+    /// Waits for the account sync (its first pass comes 20 s after the service starts) to push the
+    /// account with the courses that the condition asks for.
+    /// </summary>
+    public async Task<AccountDTO> AccountSyncedAsync(Func<AccountDTO, bool> condition)
+    {
+        AccountUpdates.Clear();
+        AccountDTO? synced = null;
+        await Until(() => (synced = AccountUpdates.FirstOrDefault(condition)) != null, 60, "an account sync");
+        return synced!;
+    }
+}
+
+public class AccountTests : IClassFixture<ClientStation>
+{
+    private readonly ClientStation _station;
+
+    public AccountTests(ClientStation station) => _station = station;
+
+    [Fact]
+    public async Task LoginStoresAccountAndUsersAndKeepsTheLoggedInUsersTokens()
+    {
+        var account = await _station.LoginAsync();
+
+        Assert.NotNull(account);
+        Assert.Equal(Guid.Parse(Station.AccountUid), account.Uid);
+        Assert.Equal("Cohen family", account.Name);
+        Assert.Equal(new[] { "Dana Cohen", "Noam Cohen" }, account.Users.Select(u => u.FullName).Order());
+        Assert.Equal(UserType.Child, account.Users.Single(u => u.FirstName == "Noam").Type);
+
+        var users = _station.Query("SELECT FirstName, Token, RefreshToken FROM Users ORDER BY FirstName");
+        Assert.Equal("Dana", users[0][0]);
+        Assert.False(string.IsNullOrEmpty(users[0][1] as string));
+        Assert.False(string.IsNullOrEmpty(users[0][2] as string));
+        Assert.Equal(DBNull.Value, users[1][1]);
+    }
+
+    [Fact]
+    public async Task WrongPasswordGivesNullAndTheServiceKeepsRunning()
+    {
+        Assert.Null(await Station.NewClient().AccountLoginAsync("dana@example.com", "not-her-password"));
+        Assert.True((await _station.Service.GetAsync("/")).IsSuccessStatusCode);
+    }
+
+    [Fact]
+    public async Task UnknownAccountGivesNull()
+    {
+        await using var hub = await Station.HubAsync();
+        Assert.Null(await hub.InvokeAsync<AccountDTO?>("GetAccount", Guid.NewGuid()));
+    }
+
+    [Fact]
+    public async Task AccountSyncStoresTheCoursesAndDropsOneTheCloudNoLongerLists()
+    {
+        await _station.LoginAsync();
+        var pushed = await _station.AccountSyncedAsync(a => a.Courses.Count == 2);
+        Assert.Contains(pushed.Courses, c => c.Name == "Numbers");
+
+        var account = (await _station.Client.GetAccountAsync())!;
+        var course = account.Courses.Single(c => c.Id == 101);
+        Assert.Equal(("English for beginners", 3, 90), (course.Name, course.Gender, course.ViewMax));
+        Assert.Equal(new[] { 1011, 1012 }, course.Chapters.Select(c => c.Id));
+        Assert.Equal(new[] { 10111, 10112, 10113 }, course.Chapters[0].Units.Select(u => u.Id));
+        var units = course.Chapters.SelectMany(c => c.Units).ToDictionary(u => u.Id);
+        Assert.Equal(Guid.Parse("6b9f3484-9694-4e8a-895c-05ba376e1e8b"), units[10111].Video.Uid);
+        Assert.Equal("Word list", units[10112].Attachments.Single().Title);
+        Assert.EndsWith("reading.html", units[10113].Article.Path);
+        Assert.Equal("game.html?lang=en", units[10121].Game.Source);
+        var exam = units[10122].Exam;
+        Assert.Equal((20, true), (exam.Settings.PassingScore, exam.Settings.CanReturn));
+        Assert.Equal(3, exam.Questions.Count);
+        var question = exam.Questions.Single(q => q.Id == 8011);
+        Assert.Equal(ExamAnswerFeedback.ShowCorrect, question.Feedback);
+        Assert.Equal(new[] { ("cat", true, 10), ("table", false, 0) }, question.Answers.Select(a => (a.Text, a.IsCorrect, a.Score)));
+
+        _station.EditData(data => data["accounts"]![0]!["courses"]![0]!["ids"] = new JsonArray(101));
+        try
+        {
+            await _station.AccountSyncedAsync(a => a.Courses.Count == 1);
+            Assert.Equal(new[] { 101 }, (await _station.Client.GetAccountAsync())!.Courses.Select(c => c.Id));
+        }
+        finally
+        {
+            _station.EditData(data => data["accounts"]![0]!["courses"]![0]!["ids"] = new JsonArray(101, 102));
+        }
+    }
+
+    [Fact]
+    public async Task LogoutAndDeleteRemoveTheAccountAndItsUsers()
+    {
+        await using var hub = await Station.HubAsync();
+        var accountUid = Guid.Parse(Station.AccountUid);
+
+        await _station.LoginAsync();
+        await hub.InvokeAsync("AccountLogout", accountUid);
+        Assert.Null(await hub.InvokeAsync<AccountDTO?>("GetAccount", accountUid));
+        Assert.Empty(_station.Query("SELECT UID FROM Users"));
+
+        await _station.LoginAsync();
+        await _station.Client.DeleteAccountAsync();
+        Assert.Null(await _station.Client.GetAccountAsync());
+        Assert.Empty(_station.Query("SELECT UID FROM Accounts"));
+
+        await _station.LoginAsync();
+    }
+
+    [Fact]
+    public async Task OldLoginFetchesTheCoursesAtOnce()
+    {
+        await using var hub = await Station.HubAsync();
+
+        var account = await hub.InvokeAsync<AccountDTO?>("AccountLogin_old", "dana@example.com", "dana-pass");
+
+        Assert.NotNull(account);
+        Assert.Equal(new[] { 101, 102 }, account.Courses.Select(c => c.Id).Order());
+        Assert.Equal(new[] { 1021, 1022 }, account.Courses.Single(c => c.Id == 102).Chapters.Select(c => c.Id).Order());
+        Assert.Equal(2, account.Users.Count);
+    }
+
+    [Fact]
+    public async Task ClientsHearTheServiceIsOnlineWhileTheCheckSucceeds()
+    {
+        await Station.Until(() => _station.Online == true, 40, "OnlineStatus true");
+    }
+}
+
+/// <summary>
+/// Access tokens that expire after two seconds.
+/// </summary>
+public class ShortTokenStation : ClientStation
+{
+    protected override int TokenLifetimeSeconds => 2;
+}
+
+public class TokenRefreshTests : IClassFixture<ShortTokenStation>
+{
+    private readonly ShortTokenStation _station;
+
+    public TokenRefreshTests(ShortTokenStation station) => _station = station;
+
+    [Fact]
+    public async Task AnExpiredAccessTokenIsRefreshedOnceAndTheCallRetried()
+    {
+        // Within the first 20 s no worker uses the token: the account sync has not run and no
+        // course is stored for the usage sync.
+        await Task.Delay(TimeSpan.FromSeconds(3));
+
+        await _station.Client.SetUnitSync(10112, true);
+
+        var stub = await _station.StubAsAsync("dana@example.com", "dana-pass");
+        var syncs = JsonNode.Parse(await stub.GetStringAsync("local-app/syncs"))!;
+        Assert.Contains(10112, syncs["units"]!.AsArray().Select(u => (int)u!));
+        Assert.Single(_station.StubLog, line => line.Contains("Refreshed the tokens"));
+    }
+}
