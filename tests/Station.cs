@@ -96,12 +96,13 @@ public class Station : IAsyncLifetime
         return hub;
     }
 
-    public List<object?[]> Query(string sql)
+    public List<object?[]> Query(string sql, params object[] parameters)
     {
         using var connection = new SqliteConnection($"Data Source={Path.Combine(ServiceFolder, "milavo.db")};Pooling=False");
         connection.Open();
         using var command = connection.CreateCommand();
         command.CommandText = sql;
+        for (var i = 0; i < parameters.Length; i++) command.Parameters.AddWithValue($"${i}", parameters[i]);
         using var reader = command.ExecuteReader();
         var rows = new List<object?[]>();
         while (reader.Read())

@@ -35,7 +35,7 @@ public class ExamQService : BackgroundService
         var apiService = scope.ServiceProvider.GetRequiredService<IAPIService>();
         var accountRepository = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
         var userRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
-        var path = $@"C:\ProgramData\Data\tenants\{TenantTools.TenantID}\exams\event-q\";
+        var path = FileTools.GetQueueFolder("exams");
         Directory.CreateDirectory(path);
         while (!stoppingToken.IsCancellationRequested)
         {

@@ -43,7 +43,7 @@ namespace Milavo.Offline.Services.Background
             var accountRepository = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
             var userRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
 
-            string fileQPath = $@"C:\ProgramData\Data\tenants\{TenantTools.TenantID}\games\event-q\";
+            string fileQPath = FileTools.GetQueueFolder("games");
             Directory.CreateDirectory(fileQPath);
 
             while (!stoppingToken.IsCancellationRequested)

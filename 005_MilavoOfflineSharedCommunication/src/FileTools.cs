@@ -5,6 +5,14 @@ public static class FileTools
     public static string SpecialFolder { get; } =
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Data3");
 
+    /// <summary>
+    /// The folder of a queue of events for the cloud (games, exams or completed) under the common
+    /// application-data folder, C:\ProgramData on Windows.
+    /// </summary>
+    public static string GetQueueFolder(string kind) =>
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+            "Data", "tenants", TenantTools.TenantID.ToString(), kind, "event-q");
+
     public static string GetFullPath(string path, bool trash = false, bool common = false)
     {
         var basePath = common ? SpecialFolder : Environment.CurrentDirectory;

@@ -140,9 +140,7 @@ public class Program
                                             };
 
                                             // Save the JSON file to a directory
-                                            var outputDir = Path.Combine("C:\\ProgramData\\Data\\tenants", TenantTools.TenantID.ToString(),
-                                                                         "games", "event-q",
-                                                                         $"{dataToSend.uid}.json");
+                                            var outputDir = Path.Combine(FileTools.GetQueueFolder("games"), $"{dataToSend.uid}.json");
                                             Directory.CreateDirectory(Path.GetDirectoryName(outputDir)); // Ensure directory exists
 
                                             await File.WriteAllTextAsync(outputDir, JsonSerializer.Serialize(dataToSend));

@@ -570,7 +570,7 @@ namespace Milavo.Offline.Services.SignalR.Hubs
                 if (exam != null)
                 {
                     // Save to a JSON file in the exam event queue
-                    var path = $@"C:\ProgramData\Data\tenants\{TenantTools.TenantID}\exams\event-q\{exam.Uid}.json";
+                    var path = Path.Combine(FileTools.GetQueueFolder("exams"), $"{exam.Uid}.json");
                     Directory.CreateDirectory(Path.GetDirectoryName(path)!);
                     await System.IO.File.WriteAllTextAsync(path, JsonSerializer.Serialize(exam, new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.CamelCase, WriteIndented = true }));
 
@@ -607,7 +607,7 @@ namespace Milavo.Offline.Services.SignalR.Hubs
         public async Task Completed(int courseId, Guid accountUID, int unit, Guid user, bool value)
         {
             // Queue the completed command locally
-            var path = $@"C:\ProgramData\Data\tenants\{TenantTools.TenantID}\completed\event-q\{Guid.NewGuid()}.json";
+            var path = Path.Combine(FileTools.GetQueueFolder("completed"), $"{Guid.NewGuid()}.json");
             Directory.CreateDirectory(Path.GetDirectoryName(path)!);
             await System.IO.File.WriteAllTextAsync(path, JsonSerializer.Serialize(new CompletedCommand { Unit = unit, User = user, Value = value }, new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.CamelCase, WriteIndented = true }));
 

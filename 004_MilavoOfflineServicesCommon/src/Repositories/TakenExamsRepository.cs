@@ -61,12 +61,12 @@ namespace Milavo.Offline.Services.Common.Repositories
 
         /// <summary>
         /// Hands out IDs counting downward from the current minimum. For example, a minimum of -5
-        /// gives -18, and a minimum of 1 gives -12. MinAsync on an empty table throws rather than
-        /// returning a value. Two calls before a save return the same ID.
+        /// gives -18, and a minimum of 1 gives -12; an empty table counts as a minimum of 0 and
+        /// gives -13. Two calls before a save return the same ID.
         /// </summary>
         public async Task<int> GetNextLocalID() {
 
-            int maxID = await _context.TakenExams.MinAsync(te => te.ID);
+            int maxID = await _context.TakenExams.MinAsync(te => (int?)te.ID) ?? 0;
             return maxID - 13;
         }
 
