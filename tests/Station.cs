@@ -28,7 +28,7 @@ public class Station : IAsyncLifetime
     public const string NoamUid = "8d7f8d85-8664-48d6-ad2d-710f5f02e326";
 
     public string Folder { get; } = Directory.CreateTempSubdirectory("station-").FullName;
-    public string ServiceFolder => Path.Combine(Folder, "service");
+    public virtual string ServiceFolder => Path.Combine(Folder, "service");
     public string DataFile => Path.Combine(Folder, "data.json");
     public int StubPort { get; } = FreePort();
     public string StubUrl => $"http://127.0.0.1:{StubPort}";
@@ -50,6 +50,7 @@ public class Station : IAsyncLifetime
             if (Directory.Exists(queue)) Directory.Delete(queue, true);
         }
         File.Copy(Path.Combine(Output("stubs/CloudApi"), "data.json"), DataFile);
+        if (Directory.Exists(ServiceFolder)) Directory.Delete(ServiceFolder, true);
         CopyFolder(Output("007_MilavoOfflineServicesServer"), ServiceFolder);
 
         _stub = Run(Output("stubs/CloudApi"), "CloudApi.dll", StubLog, new(),

@@ -8,7 +8,9 @@ using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
+#if WINDOWS
 using WinRT;
+#endif
 
 /// <summary>
 /// Provides application-specific behavior to supplement the default Application class.
@@ -29,6 +31,7 @@ public partial class App : Application
         AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
         TaskScheduler.UnobservedTaskException += OnUnobservedTaskException;
 
+#if WINDOWS
         if (DeviceInfo.Platform == DevicePlatform.WinUI)
         {
             // Runs each time a window handler maps its window, so every MAUI window gets the icon,
@@ -44,6 +47,7 @@ public partial class App : Application
                 wnd.SetIcon(Path.Combine(Environment.CurrentDirectory, "main.ico"));
             });
         }
+#endif
 
         MainPage = new AppShell();
     }

@@ -21,6 +21,11 @@ public partial class DataRepository : ObservableObject
     [ObservableProperty] private AccountDTO? account;
     [ObservableProperty] private string syncStatus;
     [ObservableProperty] private bool loading;
+
+    /// <summary>
+    /// The loaded account's users; raised as "Users" when the account's users are merged.
+    /// </summary>
+    public System.Collections.ObjectModel.ObservableCollection<UserDTO>? Users => Account?.Users;
      
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(OnlineColor), nameof(OnlineColorString))]

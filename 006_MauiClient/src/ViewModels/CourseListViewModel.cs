@@ -88,10 +88,10 @@ public partial class CourseListViewModel : ViewModelBase<CourseListViewModel>
     #region Bindable Props
     public UserDTO User => Repo.Account?.SelectedUser;
     /// <summary>
-    /// A selected user who is not a Student shows that user's own courses. Otherwise, including
+    /// A selected user who is not a Child shows that user's own courses. Otherwise, including
     /// when no user is selected, the account's courses are shown.
     /// </summary>
-    public ObservableCollection<CourseDTO> Courses => (User is not null && User!.Type != UserType.Student) ? Repo.Account?.SelectedUser?.Courses : Repo.Account?.Courses;
+    public ObservableCollection<CourseDTO> Courses => (User is not null && User!.Type != UserType.Child) ? Repo.Account?.SelectedUser?.Courses : Repo.Account?.Courses;
     /// <summary>
     /// Null courses count as empty, so NoCourses is true.
     /// </summary>

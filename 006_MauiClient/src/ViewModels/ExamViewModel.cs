@@ -53,7 +53,7 @@ public partial class ExamViewModel : ViewModelBase<ExamViewModel>
     void CheckQuestion()
     {
         Exam.CurrentQuestion.Check();
-        if (Exam.CurrentQuestion.Feedback == Milavo.Offline.Shared.Communication.DTO.ExamAnswerFeedback.NoFeedback)
+        if (Exam.CurrentQuestion.Feedback == Milavo.Offline.Shared.Communication.DTO.ExamAnswerFeedback.None)
         {
             // Questions without feedback have nothing to show after checking, so the exam advances
             // straight away.
@@ -282,7 +282,7 @@ public partial class UIQuestion : ObservableObject
     [System.Text.Json.Serialization.JsonIgnore]
     public UIExam Exam { get; set; }
 
-    public bool AnsweredWithFeedback => Answered && Feedback != ExamAnswerFeedback.NoFeedback;
+    public bool AnsweredWithFeedback => Answered && Feedback != ExamAnswerFeedback.None;
     public ExamAnswerFeedback Feedback => BaseQuestion.Feedback;
 
     public bool CanCheck => !Answered && HasSelection;

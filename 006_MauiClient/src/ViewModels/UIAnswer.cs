@@ -27,10 +27,10 @@ public partial class UIAnswer : ObservableObject
     public bool IsCorrect => BaseAnswer.IsCorrect;
 
     /// <summary>
-    /// Instant feedback shows only after the question is answered, and only on the chosen answer or
+    /// ShowCorrect feedback shows only after the question is answered, and only on the chosen answer or
     /// the correct one; others stay unmarked.
     /// </summary>
-    public bool Feedback => Question.Feedback == ExamAnswerFeedback.Instant && Question.Answered && (IsSelected || IsCorrect);
+    public bool Feedback => Question.Feedback == ExamAnswerFeedback.ShowCorrect && Question.Answered && (IsSelected || IsCorrect);
 
     public int Score => BaseAnswer.Score;
 

@@ -5,14 +5,11 @@ namespace MauiClient.Views;
 
 public partial class MiniCourseView2 : ContentView
 {
-    /// <summary>
-    /// The owner type passed here is MiniCourseView, not MiniCourseView2.
-    /// </summary>
     public static readonly BindableProperty CommandProperty =
-    BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MiniCourseView));
+    BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MiniCourseView2));
 
     public static readonly BindableProperty CommandParameterProperty =
-        BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MiniCourseView));
+        BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MiniCourseView2));
 
     public ICommand Command
     {

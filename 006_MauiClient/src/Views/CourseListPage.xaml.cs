@@ -1,0 +1,12 @@
+using MauiClient.ViewModels;
+
+namespace MauiClient.Views;
+
+public partial class CourseListPage : ContentPage
+{
+    public CourseListPage(CourseListViewModel viewModel)
+    {
+        InitializeComponent();
+        BindingContext = viewModel;
+    }
+}
