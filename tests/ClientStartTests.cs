@@ -21,7 +21,7 @@ public class ClientStartTests
         Assert.Same(_client.App.Services, MauiProgram.ServiceProvider);
 
         await _client.StartLoggedInAsync();
-        await _client.SyncedAsync();
+        await _client.SyncedAsync(101);
         var account = _client.Repo.Account!;
         account.SelectedUser = account.Users[0];
         account.SelectedCourse = account.Courses.Single(c => c.Id == 101);

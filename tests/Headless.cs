@@ -34,6 +34,10 @@ public class Headless : ClientStation
     public override async Task InitializeAsync()
     {
         await base.InitializeAsync();
+        // What earlier stations pushed into the client's shared collections is gone, as in a new
+        // process.
+        Milavo.Offline.Shared.Communication.Client.CompletedUnits.Clear();
+        Milavo.Offline.Shared.Communication.Client.TakenExams.Clear();
         DispatcherProvider.SetCurrent(new InlineDispatcherProvider());
         typeof(AppInfo).GetMethod("SetCurrent", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, [new StationAppInfo()]);
     }
@@ -68,10 +72,10 @@ public class Headless : ClientStation
     }
 
     /// <summary>
-    /// Waits until the account sync has brought the loaded account its courses.
+    /// Waits until the account sync has brought the loaded account these courses.
     /// </summary>
-    public Task SyncedAsync() =>
-        Until(() => Repo.Account?.Courses.Any(c => c.Chapters.Count > 0) == true, 60, "the account's courses");
+    public Task SyncedAsync(params int[] courses) =>
+        Until(() => courses.All(id => Repo.Account?.Courses.Any(c => c.Id == id && c.Chapters.Count > 0) == true), 60, "the account's courses");
 
     /// <summary>
     /// The page that the shell shows now, made as the platform makes it when it shows it.

@@ -35,6 +35,7 @@ public class Station : IAsyncLifetime
     public HttpClient Service { get; } = new() { BaseAddress = new Uri($"http://localhost:{TenantTools.TenantPort}/") };
     public HttpClient Stub => new() { BaseAddress = new Uri(StubUrl + "/v1/") };
     public ConcurrentQueue<string> StubLog { get; } = new();
+    public ConcurrentQueue<string> ServiceLog { get; } = new();
 
     protected virtual string OnlineCheckUrl => StubUrl + "/";
     protected virtual int TokenLifetimeSeconds => 3600;
@@ -61,7 +62,7 @@ public class Station : IAsyncLifetime
 
     public async Task StartServiceAsync()
     {
-        _service = Run(ServiceFolder, "Milavo.Offline.Services.Server.dll", new ConcurrentQueue<string>(), new()
+        _service = Run(ServiceFolder, "Milavo.Offline.Services.Server.dll", ServiceLog, new()
         {
             ["CloudApiHost"] = StubUrl + "/v1/",
             ["OnlineCheckUrl"] = OnlineCheckUrl

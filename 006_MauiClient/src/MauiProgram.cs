@@ -8,6 +8,7 @@ using MauiClient.ViewModels;
 using MauiClient.Views;
 using Microsoft.AspNetCore.DataProtection.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
 namespace MauiClient;
 
@@ -24,6 +25,7 @@ public static class MauiProgram
             .UseMauiApp<App>()
             .UseMauiCommunityToolkit()
             .UseMauiCommunityToolkitMediaElement();
+        builder.Logging.AddDebug();
 
         builder.Services.AddSingleton<IApplicationDiscriminator, ClientFolderDiscriminator>();
         builder.Services.AddCommunication();
