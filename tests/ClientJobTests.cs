@@ -25,13 +25,21 @@ public class ClientJobTests
     private static object? Convert(string converter, object? value) =>
         ((IValueConverter)Application.Current!.Resources[converter]).Convert(value, typeof(object), null, CultureInfo.InvariantCulture);
 
-    private async Task<(CourseView Page, CourseViewModel Course)> CourseAsync(int courseId, int unitId, Guid user)
+    /// <summary>
+    /// A new app, logged in, with a user, a course and a unit selected as the screens select them.
+    /// </summary>
+    private async Task SelectedAsync(int courseId, int unitId, Guid user)
     {
         await _client.StartLoggedInAsync();
         await _client.SyncedAsync(courseId);
         Account.SelectedUser = Account.Users.Single(u => u.Uid == user);
         Account.SelectedCourse = Account.Courses.Single(c => c.Id == courseId);
         Account.SelectedUnit = Unit(unitId);
+    }
+
+    private async Task<(CourseView Page, CourseViewModel Course)> CourseAsync(int courseId, int unitId, Guid user)
+    {
+        await SelectedAsync(courseId, unitId, user);
         var page = (CourseView)await _client.GoToAsync("Course");
         return (page, (CourseViewModel)page.BindingContext);
     }
@@ -283,11 +291,7 @@ public class ClientJobTests
     [Fact]
     public async Task AnExamGivesFeedbackAsItsQuestionsSayAndItsResultComesBack()
     {
-        await _client.StartLoggedInAsync();
-        await _client.SyncedAsync(101);
-        Account.SelectedUser = Account.Users.Single(u => u.Uid == Noam);
-        Account.SelectedCourse = Account.Courses.Single(c => c.Id == 101);
-        Account.SelectedUnit = Unit(10122);
+        await SelectedAsync(101, 10122, Noam);
         await _client.GoToAsync("Exam");
         var exam = _client.Get<ExamViewModel>();
         var ui = exam.Exam!;
@@ -328,11 +332,7 @@ public class ClientJobTests
     [Fact]
     public async Task ATimedQuestionIsCheckedWhenItsTimeRunsOutAndAnExamThatCannotReturnHasNoBack()
     {
-        await _client.StartLoggedInAsync();
-        await _client.SyncedAsync(102);
-        Account.SelectedUser = Account.Users.Single(u => u.Uid == Noam);
-        Account.SelectedCourse = Account.Courses.Single(c => c.Id == 102);
-        Account.SelectedUnit = Unit(10222);
+        await SelectedAsync(102, 10222, Noam);
         Account.SelectedUnit.Exam.Questions[0].Time = 1;
         await _client.GoToAsync("Exam");
         var exam = _client.Get<ExamViewModel>();

@@ -107,24 +107,32 @@ public class Client : IClient
     private static bool SameCompletedUnit(CompletedUnitDTO a, CompletedUnitDTO b) =>
         a.AccountUID == b.AccountUID && a.CourseID == b.CourseID && a.UnitID == b.UnitID && a.UserUID == b.UserUID;
 
+    // The collections are shared by every client in the process, and each client's events arrive
+    // on its own connection's thread, so changes are made one at a time.
     private static void Upsert<T>(ObservableCollection<T> items, T item, Func<T, T, bool> same)
     {
-        var existing = items.FirstOrDefault(i => same(i, item));
-        if (existing == null)
+        lock (items)
         {
-            items.Add(item);
-        }
-        else
-        {
-            items[items.IndexOf(existing)] = item;
+            var existing = items.FirstOrDefault(i => same(i, item));
+            if (existing == null)
+            {
+                items.Add(item);
+            }
+            else
+            {
+                items[items.IndexOf(existing)] = item;
+            }
         }
     }
 
     private static void Remove<T>(ObservableCollection<T> items, T item, Func<T, T, bool> same)
     {
-        foreach (var existing in items.Where(i => same(i, item)).ToList())
+        lock (items)
         {
-            items.Remove(existing);
+            foreach (var existing in items.Where(i => same(i, item)).ToList())
+            {
+                items.Remove(existing);
+            }
         }
     }
 }
