@@ -168,11 +168,13 @@ public class TokenRefreshTests : IClassFixture<ShortTokenStation>
 
     public TokenRefreshTests(ShortTokenStation station) => _station = station;
 
+    private int Refreshes => _station.StubLog.Count(line => line.Contains("Refreshed the tokens"));
+
     [Fact]
-    public async Task AnExpiredAccessTokenIsRefreshedOnceAndTheCallRetried()
+    public async Task AnExpiredAccessTokenIsRefreshedAndTheCallRetried()
     {
-        // Within the first 20 s no worker uses the token: the account sync has not run and no
-        // course is stored for the usage sync.
+        // The token has expired when the hub uses it. The file sync, which calls the cloud with it
+        // every 10 s, may have refreshed it first; either way the call goes through after a refresh.
         await Task.Delay(TimeSpan.FromSeconds(3));
 
         await _station.Client.SetUnitSync(10112, true);
@@ -180,6 +182,24 @@ public class TokenRefreshTests : IClassFixture<ShortTokenStation>
         var stub = await _station.StubAsAsync("dana@example.com", "dana-pass");
         var syncs = JsonNode.Parse(await stub.GetStringAsync("local-app/syncs"))!;
         Assert.Contains(10112, syncs["units"]!.AsArray().Select(u => (int)u!));
-        Assert.Single(_station.StubLog, line => line.Contains("Refreshed the tokens"));
+        Assert.True(Refreshes > 0);
+    }
+
+    [Fact]
+    public async Task AResultQueuedAfterAnotherWorkerRefreshedTheTokenStillReachesTheCloud()
+    {
+        var noam = Guid.Parse(Station.NoamUid);
+        bool Recorded(string value) => _station.StubLog.Any(line => line.Contains($"unit 10113 of {noam} as completed: {value}"));
+
+        await _station.Client.Completed(101, 10113, noam, true);
+        await Station.Until(() => Recorded("true"), 30, "the completion in the cloud");
+
+        // The completed queue is idle now; another worker refreshes the expired token.
+        var refreshes = Refreshes;
+        await Station.Until(() => Refreshes > refreshes, 30, "another worker's refresh");
+
+        await _station.Client.Completed(101, 10113, noam, false);
+        await Station.Until(() => Recorded("false"), 30, "the removal in the cloud");
+        Assert.DoesNotContain(_station.ServiceLog, line => line.Contains("Unable to get refresh token"));
     }
 }

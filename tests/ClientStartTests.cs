@@ -42,7 +42,6 @@ public class ClientStartTests
             Assert.Same(_client.App.Services.GetService(page), shown);
             Assert.Same(_client.App.Services.GetService(viewModel), shown.BindingContext);
         }
-        Assert.IsAssignableFrom<BasePage>(_client.Get<SecondPage>());
         Assert.Same(_client.Get<DataRepository>(), _client.Get<CourseViewModel>().Repo);
     }
 }

@@ -29,16 +29,16 @@ public class CompletedQService : BackgroundService
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
-        // One scope serves the whole lifetime of the worker, so the repositories and API client
-        // resolved here are shared by every pass.
-        using var scope = _scopeFactory.CreateScope();
-        var apiService = scope.ServiceProvider.GetRequiredService<IAPIService>();
-        var accountRepository = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
-        var userRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
         var path = FileTools.GetQueueFolder("completed");
         Directory.CreateDirectory(path);
         while (!stoppingToken.IsCancellationRequested)
         {
+            // Each pass has its own scope, so the repositories and API client resolved here read
+            // the users' current tokens, also after another worker has refreshed them.
+            using var scope = _scopeFactory.CreateScope();
+            var apiService = scope.ServiceProvider.GetRequiredService<IAPIService>();
+            var accountRepository = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
+            var userRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
             try
             {
                 // Takes the newest file first by creation time, so under a backlog the most recent

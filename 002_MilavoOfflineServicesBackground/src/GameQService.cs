@@ -36,18 +36,18 @@ namespace Milavo.Offline.Services.Background
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
-            // One scope is held for the whole life of the service, so the repositories and API
-            // service resolved here are reused on every pass.
-            using var scope = _scopeFactory.CreateScope();
-            var apiService = scope.ServiceProvider.GetRequiredService<IAPIService>();
-            var accountRepository = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
-            var userRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
-
             string fileQPath = FileTools.GetQueueFolder("games");
             Directory.CreateDirectory(fileQPath);
 
             while (!stoppingToken.IsCancellationRequested)
             {
+                // Each pass has its own scope, so the repositories and API service resolved here
+                // read the users' current tokens, also after another worker has refreshed them.
+                using var scope = _scopeFactory.CreateScope();
+                var apiService = scope.ServiceProvider.GetRequiredService<IAPIService>();
+                var accountRepository = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
+                var userRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
+
                 try
                 {
                     // Only the newest file is sent each pass; with several queued, a newer arrival

@@ -39,18 +39,18 @@ namespace Milavo.Offline.Services.Background
         {
             _logger.LogInformation("UsageSyncService is starting.");
 
-            // One scope serves every pass, so the repositories keep tracking the entities they
-            // loaded across passes.
-            using var scope = _scopeFactory.CreateScope();
-            var accountRepository = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
-            var courseRepository = scope.ServiceProvider.GetRequiredService<ICourseRepository>();
-            var userRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
-            var takenExamsRepository = scope.ServiceProvider.GetRequiredService<ITakenExamsRepository>();
-            var completedUnitsRepository = scope.ServiceProvider.GetRequiredService<ICompletedUnitsRepository>();
-            var apiService = scope.ServiceProvider.GetRequiredService<IAPIService>();
-
             while (!stoppingToken.IsCancellationRequested)
             {
+                // Each pass has its own scope, so the repositories load the entities afresh and
+                // read the users' current tokens, also after another worker has refreshed them.
+                using var scope = _scopeFactory.CreateScope();
+                var accountRepository = scope.ServiceProvider.GetRequiredService<IAccountRepository>();
+                var courseRepository = scope.ServiceProvider.GetRequiredService<ICourseRepository>();
+                var userRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
+                var takenExamsRepository = scope.ServiceProvider.GetRequiredService<ITakenExamsRepository>();
+                var completedUnitsRepository = scope.ServiceProvider.GetRequiredService<ICompletedUnitsRepository>();
+                var apiService = scope.ServiceProvider.GetRequiredService<IAPIService>();
+
                 try
                 {
                     _logger.LogInformation("UsageSyncService is doing background work.");
