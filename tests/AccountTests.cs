@@ -1,6 +1,12 @@
 using System.Collections.Concurrent;
+using System.Net;
 using System.Text.Json.Nodes;
+using System.Web;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.Logging.Abstractions;
+using Milavo.Offline.Services.CloudClient;
+using Milavo.Offline.Services.Common.Contexts;
+using Milavo.Offline.Services.Common.Repositories;
 using Milavo.Offline.Shared.Communication;
 using Milavo.Offline.Shared.Communication.DTO;
 using Xunit;
@@ -57,6 +63,7 @@ public class AccountTests : IClassFixture<ClientStation>
         Assert.Equal("Cohen family", account.Name);
         Assert.Equal(new[] { "Dana Cohen", "Noam Cohen" }, account.Users.Select(u => u.FullName).Order());
         Assert.Equal(UserType.Child, account.Users.Single(u => u.FirstName == "Noam").Type);
+        Assert.Equal(972501234567, account.Users.Single(u => u.FirstName == "Dana").Mobile);
 
         var users = _station.Query("SELECT FirstName, Token, RefreshToken FROM Users ORDER BY FirstName");
         Assert.Equal("Dana", users[0][0]);
@@ -112,6 +119,34 @@ public class AccountTests : IClassFixture<ClientStation>
         finally
         {
             _station.EditData(data => data["accounts"]![0]!["courses"]![0]!["ids"] = new JsonArray(101, 102));
+        }
+    }
+
+    [Fact]
+    public async Task AccountSyncEmptiesAnAccountTheCloudListsNoCoursesForAndGoesOnPastOneThatFails()
+    {
+        var levi = Guid.Parse(Station.LeviAccountUid);
+        var cohen = Guid.Parse(Station.AccountUid);
+        await using var hub = await Station.HubAsync();
+        Assert.NotNull(await Station.NewClient().AccountLoginAsync("yael@example.com", "yael-pass"));
+        try
+        {
+            await _station.AccountSyncedAsync(a => a.Uid == levi && a.Courses.Count == 1);
+
+            // The cloud lists no course for the account any more.
+            _station.EditData(data => data["accounts"]![1]!["courses"]![0]!["ids"] = new JsonArray());
+            await _station.AccountSyncedAsync(a => a.Uid == levi && a.Courses.Count == 0);
+            await Station.Until(() => _station.AccountUpdates.Any(a => a.Uid == cohen), 10, "the end of that pass");
+
+            // The cloud no longer takes the account's tokens. It is synced first, by its UID; the
+            // account after it still is.
+            _station.Query("UPDATE Users SET Token = 'expired', RefreshToken = 'expired' WHERE UID = $0", Station.YaelUid.ToUpperInvariant());
+            await _station.AccountSyncedAsync(a => a.Uid == cohen);
+        }
+        finally
+        {
+            _station.EditData(data => data["accounts"]![1]!["courses"]![0]!["ids"] = new JsonArray(102));
+            await hub.InvokeAsync("AccountLogout", levi);
         }
     }
 
@@ -201,5 +236,34 @@ public class TokenRefreshTests : IClassFixture<ShortTokenStation>
         await _station.Client.Completed(101, 10113, noam, false);
         await Station.Until(() => Recorded("false"), 30, "the removal in the cloud");
         Assert.DoesNotContain(_station.ServiceLog, line => line.Contains("Unable to get refresh token"));
+    }
+
+    [Fact]
+    public async Task ARefreshTokenReachesTheCloudAsItIs()
+    {
+        var cloud = new RecordingHandler();
+        var api = new APIService(new HttpClient(cloud) { BaseAddress = new Uri(_station.StubUrl + "/v1/") },
+            NullLogger<APIService>.Instance, new UserRepository(new MainDbContext()));
+
+        await api.RefreshTokenAsync("k9+Zr/w2Q==");
+
+        Assert.Equal("k9+Zr/w2Q==", HttpUtility.ParseQueryString(cloud.Request!.RequestUri!.Query)["token"]);
+    }
+
+    /// <summary>
+    /// Keeps the request it is sent and answers it with a new token pair.
+    /// </summary>
+    private sealed class RecordingHandler : HttpMessageHandler
+    {
+        public HttpRequestMessage? Request { get; private set; }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Request = request;
+            return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK)
+            {
+                Content = new StringContent("{\"accessToken\":\"a\",\"refreshToken\":\"r\"}", System.Text.Encoding.UTF8, "application/json")
+            });
+        }
     }
 }

@@ -67,6 +67,28 @@ public class ClientJobTests
     }
 
     [Fact]
+    public async Task ALoginWhoseAccountCannotBeStoredStillOpensTheProfiles()
+    {
+        _client.StartApp();
+        // Where the account is stored, a folder stands, so the file can't be written.
+        var stored = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Milavo Client", "token.dat");
+        Directory.CreateDirectory(stored);
+        try
+        {
+            var login = _client.Get<LoginViewModel>();
+            (login.Username, login.Password) = ("dana@example.com", "dana-pass");
+            await login.LoginCommand.ExecuteAsync(null);
+
+            Assert.Equal("//SecondPage", _client.Location);
+            Assert.Contains("Failed to store the account", _client.Log);
+        }
+        finally
+        {
+            Directory.Delete(stored);
+        }
+    }
+
+    [Fact]
     public async Task WithNoStoredAccountTheAppStaysOnLoginAndAWrongPasswordOnlyAlerts()
     {
         var login = (LoginPage)_client.StartApp();

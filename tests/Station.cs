@@ -26,6 +26,8 @@ public class Station : IAsyncLifetime
     public const string AccountUid = "ed9644b1-1767-40dd-b852-2e94c825fd1a";
     public const string DanaUid = "a3e2ba94-bc12-4f3e-9839-a18347628324";
     public const string NoamUid = "8d7f8d85-8664-48d6-ad2d-710f5f02e326";
+    public const string LeviAccountUid = "06fa68a7-7b15-4171-9293-85442fc4ba07";
+    public const string YaelUid = "72adbf23-6c97-439b-85e5-72501c662ff7";
 
     public string Folder { get; } = Directory.CreateTempSubdirectory("station-").FullName;
     public virtual string ServiceFolder => Path.Combine(Folder, "service");

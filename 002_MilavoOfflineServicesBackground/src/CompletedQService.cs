@@ -19,6 +19,8 @@ public class CompletedQService : BackgroundService
     private readonly NotificationService _notificationService;
     readonly IServiceScopeFactory _scopeFactory;
     private readonly HttpClient _httpClient;
+    // The queued files taken in the current round.
+    private readonly HashSet<string> _triedFiles = new();
 
     public CompletedQService(NotificationService notificationService, IServiceScopeFactory scopeFactory)
     {
@@ -41,9 +43,17 @@ public class CompletedQService : BackgroundService
             var userRepository = scope.ServiceProvider.GetRequiredService<IUserRepository>();
             try
             {
-                // Takes the newest file first by creation time, so under a backlog the most recent
-                // records go out before older ones.
+                // A round takes each queued file once, so a file that keeps failing doesn't hold back
+                // the others; once all have been tried, the next round tries them again.
+                if (_triedFiles.IsSupersetOf(Directory.GetFiles(path, "*.json", SearchOption.TopDirectoryOnly)))
+                {
+                    _triedFiles.Clear();
+                }
+
+                // Takes the newest file not yet tried in this round, by creation time, so under a
+                // backlog the most recent records go out before older ones.
                 var filePath = Directory.GetFiles(path, "*.json", SearchOption.TopDirectoryOnly)
+                    .Where(f => !_triedFiles.Contains(f))
                     .OrderByDescending(f => new FileInfo(f).CreationTime)
                     .FirstOrDefault();
 
@@ -53,6 +63,7 @@ public class CompletedQService : BackgroundService
                 {
                     throw new Exception("No files found");
                 }
+                _triedFiles.Add(filePath);
                 
                 var fileContent = await File.ReadAllTextAsync(filePath, stoppingToken);
                 var options = new JsonSerializerOptions

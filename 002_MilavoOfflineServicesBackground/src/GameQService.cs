@@ -21,6 +21,8 @@ namespace Milavo.Offline.Services.Background
         private readonly HttpClient _httpClient;
         private readonly NotificationService _notificationService;
         private readonly IServiceScopeFactory _scopeFactory;
+        // The queued files taken in the current round.
+        private readonly HashSet<string> _triedFiles = new();
 
         public GameQService(
             NotificationService notificationService,
@@ -50,20 +52,26 @@ namespace Milavo.Offline.Services.Background
 
                 try
                 {
-                    // Only the newest file is sent each pass; with several queued, a newer arrival
-                    // is sent before older ones.
+                    // Only the newest file not yet tried in this round is sent each pass; with several
+                    // queued, a newer arrival is sent before older ones. Once all have been tried, the
+                    // next round tries them again.
                     var files = Directory.GetFiles(fileQPath, "*.json", SearchOption.TopDirectoryOnly);
-                    var latestFile = files.OrderByDescending(f => new FileInfo(f).CreationTime).FirstOrDefault();
+                    if (_triedFiles.IsSupersetOf(files))
+                    {
+                        _triedFiles.Clear();
+                    }
+                    var latestFile = files.Where(f => !_triedFiles.Contains(f)).OrderByDescending(f => new FileInfo(f).CreationTime).FirstOrDefault();
                     if (latestFile == null)
                     {
                         // An empty queue goes through the catch, so idle polling happens every 10
                         // seconds.
                         throw new Exception("No files found");
                     }
+                    _triedFiles.Add(latestFile);
 
                     // A file that cannot be read, parsed or matched to a user, account and main
-                    // user is never deleted, so it is retried every 10 seconds and, while it stays
-                    // newest, holds back the files behind it.
+                    // user is never deleted, so it is tried again in each round, after the files
+                    // behind it.
                     var fileContent = await File.ReadAllTextAsync(latestFile, stoppingToken);
                     var data = JsonSerializer.Deserialize<GameEventToCloud>(fileContent, new JsonSerializerOptions
                     {

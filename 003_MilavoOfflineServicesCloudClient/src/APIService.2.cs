@@ -66,7 +66,7 @@ internal class APIService2 : IAPIService
         try
         {
             var sendBody = new { username, password };
-            var response = await _client.PostAsJsonAsync("account", sendBody);
+            using var response = await _client.PostAsJsonAsync("account", sendBody);
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 throw new Exception("Login failed");
 
@@ -309,7 +309,7 @@ internal class APIService2 : IAPIService
     }
 
     /// <summary>
-    /// Status code is only logged; a non-OK response does not throw, unlike the other posts.
+    /// Any status other than exactly 200 throws, as with the other posts.
     /// </summary>
     public async Task PostSyncs(string token, int unit)
     {
@@ -327,6 +327,8 @@ internal class APIService2 : IAPIService
             _logger.LogInformation("POST {path} finished in {ms}ms", route, watch.ElapsedMilliseconds);
 
             _logger.LogDebug("Status code {code}", response.StatusCode);
+            if (response.StatusCode != System.Net.HttpStatusCode.OK)
+                throw new Exception("Add sync failed");
         }
         catch (Exception ex)
         {

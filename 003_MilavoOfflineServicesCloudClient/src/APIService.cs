@@ -174,8 +174,8 @@ public class APIService : IAPIService
     }
 
     /// <summary>
-    /// The refresh token goes in the query string, so it is sent without a body and is not escaped.
-    /// Characters such as '+' or '&amp;' in the token would change the query.
+    /// The refresh token goes in the query string, escaped, so it is sent without a body and
+    /// characters such as '+' or '&amp;' in the token reach the server as they are.
     /// </summary>
     public async Task<LoginResponse> RefreshTokenAsync(string refreshToken)
     {
@@ -183,7 +183,7 @@ public class APIService : IAPIService
         {
             // Goes through the same shared client, so any Authorization header already set is sent
             // along with the refresh request.
-            var response = await _httpClient.PostAsync($"auth/refresh-token?token={refreshToken}", null).ConfigureAwait(false);
+            var response = await _httpClient.PostAsync($"auth/refresh-token?token={Uri.EscapeDataString(refreshToken)}", null).ConfigureAwait(false);
             var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
             response.EnsureSuccessStatusCode();

@@ -17,10 +17,7 @@ public class TokenStorageService : ITokenStorageService
         Directory.CreateDirectory(Path.GetDirectoryName(_tokenFilePath) ?? "");
     }
 
-    /// <summary>
-    /// Being async void, callers cannot await the write or observe its exceptions.
-    /// </summary>
-    public async void SaveTokenAsync(Guid accountUID)
+    public async Task SaveTokenAsync(Guid accountUID)
     {
         var protectedToken = _protector.Protect(accountUID.ToByteArray());
         await File.WriteAllTextAsync(_tokenFilePath, Convert.ToBase64String(protectedToken));

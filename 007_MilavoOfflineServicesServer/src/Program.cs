@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -95,8 +96,8 @@ public class Program
                         // This is where api enpoints will go
                         app.UseEndpoints(endpoints =>
                         {
-                            // Dictionary to track Start times for each user
-                            var gameStarts = new Dictionary<string, DateTime>();
+                            // Dictionary to track Start times for each user; requests change it concurrently
+                            var gameStarts = new ConcurrentDictionary<string, DateTime>();
 
                             endpoints.MapPost("/games/{guid}/event", async context =>
                             {
@@ -145,7 +146,7 @@ public class Program
 
                                             await File.WriteAllTextAsync(outputDir, JsonSerializer.Serialize(dataToSend));
 
-                                            gameStarts.Remove(key);
+                                            gameStarts.TryRemove(key, out _);
                                         }
 
                                         break;

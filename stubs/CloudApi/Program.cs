@@ -81,7 +81,7 @@ object Issue(JsonNode user)
     {
         accessToken = access,
         refreshToken = refresh,
-        user = new { uid = Uid(user), fname = (string?)user["fname"], lname = (string?)user["lname"], e = (string?)user["email"], m = (int?)user["mobile"], auth = (int?)user["auth"] }
+        user = new { uid = Uid(user), fname = (string?)user["fname"], lname = (string?)user["lname"], e = (string?)user["email"], m = (long?)user["mobile"], auth = (int?)user["auth"] }
     };
 }
 

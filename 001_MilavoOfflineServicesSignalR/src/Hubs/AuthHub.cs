@@ -177,7 +177,7 @@ namespace Milavo.Offline.Services.SignalR.Hubs
                 {
                     try
                     {
-                        List<CloudClient.Models.CoursesResponse>? courseResponse = await _service.GetCoursesAsync(mainUser.Token, new int[] { courseId });
+                        List<CloudClient.Models.CoursesResponse>? courseResponse = await _service.GetCoursesAsync(mainUser?.Token ?? response.AccessToken, new int[] { courseId });
                         if (courseResponse != null)
                         {
                             courseData.AddRange(courseResponse);

@@ -38,7 +38,7 @@ public class CustomJsonConverter : JsonConverter<AccountResponse>
                     FirstName = item.TryGetProperty("fname", out var fname) ? fname.GetString() : null,
                     LastName = item.TryGetProperty("lname", out var lname) ? lname.GetString() : null,
                     Email = item.TryGetProperty("email", out var val) ? val.GetString() : null,
-                    Mobile = item.TryGetProperty("mobile", out var m) ? m.GetInt32() : null,
+                    Mobile = item.TryGetProperty("mobile", out var m) ? m.GetInt64() : null,
                     Password = item.TryGetProperty("pwd", out var p) ? p.GetString() : null,
                     IsMale = item.TryGetProperty("isMale", out var g) ? g.GetBoolean() : null,
                     Courses = item.TryGetProperty("courses", out var cs) ? JsonSerializer.Deserialize<List<int>>(cs.GetRawText()) : null

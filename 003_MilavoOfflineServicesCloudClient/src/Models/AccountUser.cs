@@ -23,11 +23,8 @@ public class AccountUser
     [JsonPropertyName("email")]
     public string? Email { get; set; }
 
-    /// <summary>
-    /// Mobile is an int, so a number too large for Int32 makes the converter throw.
-    /// </summary>
     [JsonPropertyName("mobile")]
-    public int? Mobile { get; set; }
+    public long? Mobile { get; set; }
 
     [JsonPropertyName("pwd")]
     public string? Password { get; set; }

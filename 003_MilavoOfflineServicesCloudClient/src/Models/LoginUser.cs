@@ -21,7 +21,7 @@ public class LoginUser
     public string Email { get; set; } = null!;
 
     [JsonPropertyName("m")]
-    public int Mobile { get; set; }
+    public long Mobile { get; set; }
 
     [JsonPropertyName("auth")]
     public int AuthLevel { get; set; }

@@ -15,7 +15,7 @@ public class User
     public string LastName { get; set; }
     [EmailAddress]
     public string Email { get; set; }
-    public int? Mobile { get; set; }
+    public long? Mobile { get; set; }
     /// <summary>
     /// MaxLength(50) caps whatever string is stored here.
     /// </summary>

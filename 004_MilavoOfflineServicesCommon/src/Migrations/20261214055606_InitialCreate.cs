@@ -108,7 +108,7 @@ namespace Milavo.Offline.Services.Common.src.Migrations
                     FirstName = table.Column<string>(type: "TEXT", maxLength: 50, nullable: false),
                     LastName = table.Column<string>(type: "TEXT", maxLength: 50, nullable: false),
                     Email = table.Column<string>(type: "TEXT", nullable: false),
-                    Mobile = table.Column<int>(type: "INTEGER", nullable: true),
+                    Mobile = table.Column<long>(type: "INTEGER", nullable: true),
                     Password = table.Column<string>(type: "TEXT", maxLength: 50, nullable: false),
                     IsMale = table.Column<bool>(type: "INTEGER", nullable: false),
                     Type = table.Column<int>(type: "INTEGER", nullable: false),

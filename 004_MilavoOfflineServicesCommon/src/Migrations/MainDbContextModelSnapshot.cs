@@ -469,7 +469,7 @@ namespace Milavo.Offline.Services.Common.src.Migrations
                         .HasMaxLength(50)
                         .HasColumnType("TEXT");
 
-                    b.Property<int?>("Mobile")
+                    b.Property<long?>("Mobile")
                         .HasColumnType("INTEGER");
 
                     b.Property<string>("Password")

@@ -62,11 +62,12 @@ namespace Milavo.Offline.Services.Common.Repositories
         /// <summary>
         /// Hands out IDs counting downward from the current minimum. For example, a minimum of -5
         /// gives -18, and a minimum of 1 gives -12; an empty table counts as a minimum of 0 and
-        /// gives -13. Two calls before a save return the same ID.
+        /// gives -13. Attempts added but not yet saved count too, so two calls before a save,
+        /// each followed by an add, return different IDs.
         /// </summary>
         public async Task<int> GetNextLocalID() {
 
-            int maxID = await _context.TakenExams.MinAsync(te => (int?)te.ID) ?? 0;
+            int maxID = Math.Min(await _context.TakenExams.MinAsync(te => (int?)te.ID) ?? 0, _context.TakenExams.Local.Min(te => (int?)te.ID) ?? 0);
             return maxID - 13;
         }
 

@@ -15,12 +15,17 @@ namespace Milavo.Offline.Shared.Communication.DTO
         private int? sortID;
 
         /// <summary>
-        /// UnitCount is raised only when the Units property is replaced; adding or removing items
-        /// in the same collection raises no UnitCount change, so the shown count can go stale.
+        /// UnitCount is raised when the Units property is replaced, and when units are added to or
+        /// removed from the collection that it holds.
         /// </summary>
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(UnitCount))]
         private ObservableCollection<UnitDTO> units = new ();
+
+        partial void OnUnitsChanged(ObservableCollection<UnitDTO> value)
+        {
+            if (value != null) value.CollectionChanged += (s, e) => OnPropertyChanged(nameof(UnitCount));
+        }
 
         /// <summary>
         /// 数据模型的原有DTO中没有，动态计算

@@ -28,10 +28,11 @@ namespace Milavo.Offline.Shared.Communication.DTO
         private string email;
 
         /// <summary>
-        /// Stored as an int, so leading zeros are lost and long numbers may not fit.
+        /// A number, as the cloud sends it, so a leading zero doesn't reach it; a long, so that
+        /// international numbers fit.
         /// </summary>
         [ObservableProperty]
-        private int mobile;
+        private long mobile;
 
         [ObservableProperty]
         private UserType type;

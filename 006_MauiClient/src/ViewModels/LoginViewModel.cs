@@ -122,8 +122,16 @@ public partial class LoginViewModel : ViewModelBase<LoginViewModel>
             var acc = await Repo.LoadAccount(Username, Password);
             if (acc != null)
             {
-                // The token save is not awaited, so navigation goes ahead before it completes.
-                _tokenStorage.SaveTokenAsync(acc.Uid);
+                // The account is stored before navigating; if it can't be, the login still holds
+                // and only the next start asks for it again.
+                try
+                {
+                    await _tokenStorage.SaveTokenAsync(acc.Uid);
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Failed to store the account");
+                }
                 await Shell.Current.GoToAsync("//SecondPage");
             }
             else
