@@ -105,12 +105,12 @@ public class ClientJobTests
     }
 
     [Fact]
-    public void AnUnreachableUpdateHostIsLoggedAndTheAppGoesOn()
+    public async Task AnUnreachableUpdateHostIsLoggedAndTheAppGoesOn()
     {
         _client.Log.Clear();
         var login = _client.StartApp();
 
-        Assert.Contains("Failed to load remote version file", _client.Log);
+        await Station.Until(() => _client.Log.Contains("Failed to load remote version file"), 10, "the failed update check");
         Assert.Same(login, _client.Shown());
     }
 
@@ -162,14 +162,22 @@ public class ClientJobTests
     [Fact]
     public async Task TheCourseListShowsTheCoursesAsTheSelectedUserDecidesAndOpensASyllabus()
     {
-        await _client.StartLoggedInAsync();
+        // The list is made before the account arrives, and hears of its arrival.
+        _client.StartApp();
+        var list = _client.Get<CourseListViewModel>();
+        var raised = new List<string?>();
+        list.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+        var login = _client.Get<LoginViewModel>();
+        (login.Username, login.Password) = ("dana@example.com", "dana-pass");
+        await login.LoginCommand.ExecuteAsync(null);
+        Assert.Contains(nameof(CourseListViewModel.Courses), raised);
+
         await _client.SyncedAsync(101, 102);
         var profiles = _client.Get<SecondPageViewModel>();
 
         // A parent sees the courses of her own; a child those of the account.
         await profiles.NavigateToCourseListCommand.ExecuteAsync(Account.Users.Single(u => u.Uid == Dana));
-        _client.Shown();
-        var list = _client.Get<CourseListViewModel>();
+        Assert.Same(list, _client.Shown().BindingContext);
         Assert.Equal(new[] { 101 }, list.Courses.Select(c => c.Id));
         Assert.False(list.NoCourses);
         await profiles.NavigateToCourseListCommand.ExecuteAsync(Account.Users.Single(u => u.Uid == Noam));
@@ -201,6 +209,13 @@ public class ClientJobTests
         Assert.Equal(10113, Account.SelectedUnit.Id);
         Assert.Equal(new[] { 10113 }, syllabus.Chapters.SelectMany(c => c.Units).Where(u => u.Selected).Select(u => u.Id));
         Assert.Equal("//Course", _client.Location);
+
+        // Another course selected shows its own background.
+        var raised = new List<string?>();
+        syllabus.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+        Account.SelectedCourse = Account.Courses.Single(c => c.Id == 102);
+        Assert.Contains(nameof(syllabus.Background), raised);
+        Assert.Equal("bg_numbers.png", syllabus.Background);
     }
 
     [Fact]
@@ -288,6 +303,17 @@ public class ClientJobTests
         await _client.Get<IClient>().SetUnitSync(10111, true);
         await Station.Until(() => Convert("VideoEnabledConverter", unit) is true, 30, "the video validated");
         Assert.Equal(false, Convert("VideoEnabledConverter", Unit(10112)));
+
+        // While the service is down, no video is enabled.
+        _client.StopService();
+        try
+        {
+            Assert.Equal(false, Convert("VideoEnabledConverter", unit));
+        }
+        finally
+        {
+            await _client.StartServiceAsync();
+        }
     }
 
     [Fact]
@@ -370,11 +396,35 @@ public class ClientJobTests
     }
 
     [Fact]
+    public async Task ATimedQuestionLeftAndTakenUpAgainIsCheckedOnceWhenItsTimeRunsOut()
+    {
+        await SelectedAsync(101, 10122, Noam);
+        Account.SelectedUnit.Exam.Questions[1].Time = 1;
+        await _client.GoToAsync("Exam");
+        var exam = _client.Get<ExamViewModel>();
+        await exam.NextQuestionCommand.ExecuteAsync(null);
+        var timed = exam.Exam!.CurrentQuestion;
+
+        exam.PreviousQuestionCommand.Execute(null);
+        await exam.NextQuestionCommand.ExecuteAsync(null);
+        await Station.Until(() => timed.Answered, 10, "the time to run out");
+        var ended = timed.Ended;
+
+        await Task.Delay(TimeSpan.FromSeconds(1.5));
+        Assert.Equal(ended, timed.Ended);
+    }
+
+    [Fact]
     public async Task AnAccountSyncMergesACourseTheCloudDropsIntoTheLoadedAccount()
     {
         await _client.StartLoggedInAsync();
         await _client.SyncedAsync(101, 102);
         var account = Account;
+
+        // An account loaded without courses takes the users of an update and leaves the courses.
+        var noCourses = new AccountDTO { Uid = account.Uid, Courses = null! };
+        _client.Repo.UpdateAccount(noCourses, account);
+        Assert.Equal(account.Users.Select(u => u.Uid), noCourses.Users.Select(u => u.Uid));
 
         _client.EditData(data => data["accounts"]![0]!["courses"]![0]!["ids"] = new JsonArray(101));
         try

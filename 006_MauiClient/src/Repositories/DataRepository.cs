@@ -76,12 +76,14 @@ public partial class DataRepository : ObservableObject
         }
 
         // The merge mutates objects the UI is bound to, so it runs through the application
-        // dispatcher rather than on the event's thread.
+        // dispatcher rather than on the event's thread, on the account loaded now, and the change
+        // notice follows it.
+        var account = Account;
         Application.Current.Dispatcher.Dispatch(() =>
         {
-            UpdateAccount(Account, updatedAccount);
+            UpdateAccount(account, updatedAccount);
+            OnPropertyChanged(nameof(Account));
         });
-        OnPropertyChanged(nameof(Account));
     }
 
     // Load the current account from the server
@@ -162,7 +164,7 @@ public partial class DataRepository : ObservableObject
         }
 
         // Remove courses not in source
-        var coursesToRemove = target.Courses.Where(tc => source.Courses.All(sc => sc.Id != tc.Id)).ToList();
+        var coursesToRemove = target.Courses?.Where(tc => source.Courses.All(sc => sc.Id != tc.Id)).ToList() ?? [];
         foreach (var courseToRemove in coursesToRemove)
         {
             target.Courses.Remove(courseToRemove);

@@ -20,9 +20,6 @@ public partial class CourseListViewModel : ViewModelBase<CourseListViewModel>
         , DataRepository repo)
     {
         Repo = repo ?? throw new ArgumentNullException(nameof(repo));
-        // With no account at construction, no handlers are attached, and the view model never
-        // raises change notifications after that.
-        if (Repo.Account is null) return;
         Repo.PropertyChanged += (s, e) => 
         {
             OnPropertyChanged(nameof(Repo));
@@ -30,6 +27,9 @@ public partial class CourseListViewModel : ViewModelBase<CourseListViewModel>
             OnPropertyChanged(nameof(Courses));
             OnPropertyChanged(nameof(NoCourses));
         };
+        // With no account at construction, only the repository's handler is attached; it relays
+        // the account's arrival and later merges.
+        if (Repo.Account is null) return;
         Repo.Account.PropertyChanged += (s, e) =>
         {
             OnPropertyChanged(nameof(Repo));

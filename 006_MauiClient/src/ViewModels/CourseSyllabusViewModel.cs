@@ -27,6 +27,7 @@ public partial class CourseSyllabusViewModel : ViewModelBase<CourseSyllabusViewM
             OnPropertyChanged(nameof(CourseDescription));
             OnPropertyChanged(nameof(Chapters));
             OnPropertyChanged(nameof(CourseGender));
+            OnPropertyChanged(nameof(Background));
         };
 
         // Without an account at construction, account changes never recompute Completed.
@@ -39,6 +40,7 @@ public partial class CourseSyllabusViewModel : ViewModelBase<CourseSyllabusViewM
                 OnPropertyChanged(nameof(CourseDescription));
                 OnPropertyChanged(nameof(Chapters));
                 OnPropertyChanged(nameof(CourseGender));
+                OnPropertyChanged(nameof(Background));
                 // When the account changes, for example a different selected user, the Completed
                 // flags are recalculated for that user's UID.
                 if (Course?.Chapters is not null)

@@ -110,7 +110,7 @@ namespace MauiClient.ViewModels
         /// </summary>
         public IEnumerable<TakenExamDTO> ExamResults =>
 
-            Client.TakenExams.Where(te => te.UnitID == Repo?.Account?.SelectedUnit?.Id && te.UserUID == _repo.Account.SelectedUser.Uid).OrderByDescending(x => x.Created);
+            Client.TakenExams.Where(te => te.UnitID == Repo?.Account?.SelectedUnit?.Id && te.UserUID == _repo.Account?.SelectedUser?.Uid).OrderByDescending(x => x.Created);
    
 
 
@@ -242,7 +242,7 @@ namespace MauiClient.ViewModels
         }
 
         public ObservableCollection<ChapterDTO> Chapters =>
-        Course.Chapters.OrderBy(t => t.SortID).ToObservableCollection();
+        Course?.Chapters.OrderBy(t => t.SortID).ToObservableCollection();
 
         public string CourseName => Course?.Name ?? "שם חסר";
         public bool IsVideoUnit => Unit?.TypeId == 1;

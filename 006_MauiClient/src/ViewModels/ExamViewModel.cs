@@ -156,7 +156,7 @@ public partial class UIExam : ObservableObject
                 UnitID = BaseExam.UnitId,
                 UserUid = _repo.Account!.SelectedUser!.Uid,
                 StatusID = 5,
-                Created = (Questions.First()).Started,
+                Created = Questions.FirstOrDefault()?.Started ?? DateTime.Now,
                 PassScore = BaseExam.Settings.PassingScore ?? 0,
                 CourseID = _repo.Account.SelectedCourse.Id,
                 ExamID = BaseExam.Id,
@@ -294,6 +294,8 @@ public partial class UIQuestion : ObservableObject
 
         if (ShowTimer)
         {
+            // A timer left running from an earlier start of this question is stopped first.
+            _timer?.Stop();
             _timer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(.5)

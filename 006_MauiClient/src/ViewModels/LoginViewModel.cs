@@ -66,9 +66,8 @@ public partial class LoginViewModel : ViewModelBase<LoginViewModel>
             Version cloudVersion = new Version();
             string urlDownload = "";
 
-            // Blocks on the download; any HTTP or parse failure lands in the catch below and the
-            // app carries on.
-            var response = httpClient.GetStringAsync($"https://updates.example/local-app/{TenantTools.TenantID}.txt").Result;
+            // Any HTTP or parse failure lands in the catch below and the app carries on.
+            var response = await httpClient.GetStringAsync($"https://updates.example/local-app/{TenantTools.TenantID}.txt");
 
             if (!string.IsNullOrEmpty(response))
             {
@@ -90,7 +89,7 @@ public partial class LoginViewModel : ViewModelBase<LoginViewModel>
             {
                 string message = "לחצו על הכפתור להורדת הגרסה החדשה";
                 await Application.Current.MainPage.DisplayAlert("התחדשנו...", message, "המשך", FlowDirection.RightToLeft);
-                Browser.OpenAsync(urlDownload, BrowserLaunchMode.External);
+                await Browser.OpenAsync(urlDownload, BrowserLaunchMode.External);
                 Environment.Exit(0);
             }
         }
@@ -108,18 +107,19 @@ public partial class LoginViewModel : ViewModelBase<LoginViewModel>
             Repo.Loading = true;
             
             // On a QA tenant only usernames with the QA_ prefix may sign in; the prefix is
-            // stripped before the credentials are sent, e.g. "QA_dana" becomes "dana".
+            // stripped from what is sent, not from the field, e.g. "QA_dana" is sent as "dana".
+            var username = this.Username;
             if (TenantTools.IsQA)
             {
-                if (!this.Username.StartsWith("QA_"))
+                if (!username.StartsWith("QA_"))
                 {
                     await Application.Current.MainPage.DisplayAlert("התחברות", "לא ניתן להתחבר למערכת QA", "המשך", FlowDirection.RightToLeft);
                     return;
                 }
                 else
-                    this.Username = this.Username.Substring(3, this.Username.Length - 3);
+                    username = username.Substring(3, username.Length - 3);
             }
-            var acc = await Repo.LoadAccount(Username, Password);
+            var acc = await Repo.LoadAccount(username, Password);
             if (acc != null)
             {
                 // The account is stored before navigating; if it can't be, the login still holds

@@ -29,13 +29,17 @@ public class VideoEnabledConverter : IValueConverter
         {
             request.Method = HttpMethod.Get; // Use GET to check the validity of the video path
             // A synchronous call runs on the binding thread and blocks the UI until the server
-            // answers; a connection failure throws out of the converter.
-            var response = _httpClient.Send(request);
+            // answers; a server that can't be reached disables the video.
+            using var response = _httpClient.Send(request);
 
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 return false;
             }
+        }
+        catch (HttpRequestException)
+        {
+            return false;
         }
         finally
         {
