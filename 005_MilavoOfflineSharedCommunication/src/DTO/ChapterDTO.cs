@@ -22,6 +22,8 @@ namespace Milavo.Offline.Shared.Communication.DTO
         [NotifyPropertyChangedFor(nameof(UnitCount))]
         private ObservableCollection<UnitDTO> units = new ();
 
+        public ChapterDTO() => OnUnitsChanged(Units);
+
         partial void OnUnitsChanged(ObservableCollection<UnitDTO> value)
         {
             if (value != null) value.CollectionChanged += (s, e) => OnPropertyChanged(nameof(UnitCount));
