@@ -75,9 +75,7 @@ public class ClientJobTests
         Directory.CreateDirectory(stored);
         try
         {
-            var login = _client.Get<LoginViewModel>();
-            (login.Username, login.Password) = ("dana@example.com", "dana-pass");
-            await login.LoginCommand.ExecuteAsync(null);
+            await _client.SignInAsync();
 
             Assert.Equal("//SecondPage", _client.Location);
             Assert.Contains("Failed to store the account", _client.Log);
@@ -167,9 +165,7 @@ public class ClientJobTests
         var list = _client.Get<CourseListViewModel>();
         var raised = new List<string?>();
         list.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
-        var login = _client.Get<LoginViewModel>();
-        (login.Username, login.Password) = ("dana@example.com", "dana-pass");
-        await login.LoginCommand.ExecuteAsync(null);
+        await _client.SignInAsync();
         Assert.Contains(nameof(CourseListViewModel.Courses), raised);
 
         await _client.SyncedAsync(101, 102);

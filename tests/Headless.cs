@@ -65,10 +65,18 @@ public class Headless : ClientStation
     public async Task<Page> StartLoggedInAsync(string email = "dana@example.com", string password = "dana-pass")
     {
         StartApp();
+        await SignInAsync(email, password);
+        return Shown();
+    }
+
+    /// <summary>
+    /// Signs in through the login page's view model of the app started last.
+    /// </summary>
+    public async Task SignInAsync(string email = "dana@example.com", string password = "dana-pass")
+    {
         var login = Get<LoginViewModel>();
         (login.Username, login.Password) = (email, password);
         await login.LoginCommand.ExecuteAsync(null);
-        return Shown();
     }
 
     /// <summary>

@@ -45,14 +45,15 @@ public class CompletedQService : BackgroundService
             {
                 // A round takes each queued file once, so a file that keeps failing doesn't hold back
                 // the others; once all have been tried, the next round tries them again.
-                if (_triedFiles.IsSupersetOf(Directory.GetFiles(path, "*.json", SearchOption.TopDirectoryOnly)))
+                var files = Directory.GetFiles(path, "*.json", SearchOption.TopDirectoryOnly);
+                if (_triedFiles.IsSupersetOf(files))
                 {
                     _triedFiles.Clear();
                 }
 
                 // Takes the newest file not yet tried in this round, by creation time, so under a
                 // backlog the most recent records go out before older ones.
-                var filePath = Directory.GetFiles(path, "*.json", SearchOption.TopDirectoryOnly)
+                var filePath = files
                     .Where(f => !_triedFiles.Contains(f))
                     .OrderByDescending(f => new FileInfo(f).CreationTime)
                     .FirstOrDefault();
