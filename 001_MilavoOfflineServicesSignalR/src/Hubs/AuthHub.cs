@@ -26,10 +26,10 @@ namespace Milavo.Offline.Services.SignalR.Hubs
         private readonly IUserRepository _userRepository;
         private readonly ICourseRepository _courseRepository;
         private readonly IMapper _mapper;
-        private readonly NotificationService _commonContext;
+        private readonly NotificationService _notificationService;
         private readonly ITakenExamsRepository _takenExamsRepository;
         private readonly ICompletedUnitsRepository _completedUnitsRepository;
-        public AuthHub(ILogger<AuthHub> logger, IAPIService service, IAccountRepository accountRepository, IUserRepository userRepository, ICourseRepository courseRepository, IMapper mapper, NotificationService commonContext, ITakenExamsRepository takenExamsRepository, ICompletedUnitsRepository completedUnitsRepository)
+        public AuthHub(ILogger<AuthHub> logger, IAPIService service, IAccountRepository accountRepository, IUserRepository userRepository, ICourseRepository courseRepository, IMapper mapper, NotificationService notificationService, ITakenExamsRepository takenExamsRepository, ICompletedUnitsRepository completedUnitsRepository)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _service = service ?? throw new ArgumentNullException(nameof(service));
@@ -39,7 +39,7 @@ namespace Milavo.Offline.Services.SignalR.Hubs
             _takenExamsRepository = takenExamsRepository ?? throw new ArgumentNullException(nameof(takenExamsRepository));
             _completedUnitsRepository = completedUnitsRepository ?? throw new ArgumentNullException(nameof(completedUnitsRepository));
             _mapper = mapper ?? throw new ArgumentNullException(nameof(mapper));
-            _commonContext = commonContext ?? throw new ArgumentNullException(nameof(commonContext));
+            _notificationService = notificationService ?? throw new ArgumentNullException(nameof(notificationService));
         }
 
         public async Task<AccountDTO?> AccountLogin_old(string username, string password)
@@ -80,7 +80,7 @@ namespace Milavo.Offline.Services.SignalR.Hubs
                     account = existingAccount;
                 }
 
-                // create empty course onlys
+                // create empty courses only
                 foreach (CloudClient.Models.Course courseResponse in accountResponse.Courses)
                 {
                     Course? existingCourse = await _courseRepository.GetCourseAsync(courseResponse.ID);
@@ -118,7 +118,7 @@ namespace Milavo.Offline.Services.SignalR.Hubs
                             UID = userResponse.Uid,
                             FirstName = userResponse.FirstName,
                             LastName = userResponse.LastName,
-                            Type = (UserType)(userResponse.TypeId ?? 1),
+                            Type = (UserType)(userResponse.TypeId ?? (int)UserType.Parent),
                             Email = userResponse.Email,
                             Mobile = userResponse.Mobile,
                             IsMale = userResponse.IsMale ?? true,
@@ -212,7 +212,6 @@ namespace Milavo.Offline.Services.SignalR.Hubs
                     course.ViewMax = cloudCourse.Settings.ViewMax;
                     course.Hero = cloudCourse.Settings.Hero;
                     course.Intro = cloudCourse.Settings.Intro;
-                    course.Tags = cloudCourse.Tags;
 
                     if (isNewCourse)
                     {
@@ -363,7 +362,7 @@ namespace Milavo.Offline.Services.SignalR.Hubs
 
                 return _mapper.Map<AccountDTO>(account);
             }
-                catch (Exception ex)
+            catch (Exception ex)
             {
                 _logger.LogError(ex, "Error while logging in.");
                 return null;
@@ -421,7 +420,7 @@ namespace Milavo.Offline.Services.SignalR.Hubs
                             UID = userResponse.Uid,
                             FirstName = userResponse.FirstName,
                             LastName = userResponse.LastName,
-                            Type = (UserType)(userResponse.TypeId ?? 1),
+                            Type = (UserType)(userResponse.TypeId ?? (int)UserType.Parent),
                             Email = userResponse.Email,
                             Mobile = userResponse.Mobile,
                             IsMale = userResponse.IsMale ?? true,
