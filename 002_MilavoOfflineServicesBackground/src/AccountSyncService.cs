@@ -17,14 +17,14 @@ namespace Milavo.Offline.Services.Background
     {
         private readonly ILogger<AccountSyncService> _logger;
         private readonly IServiceScopeFactory _scopeFactory;
-        private readonly NotificationService _commonContext;
+        private readonly NotificationService _notificationService;
         private readonly IMapper _mapper;
 
-        public AccountSyncService(ILogger<AccountSyncService> logger, IServiceScopeFactory scopeFactory, NotificationService commonContext, IMapper mapper)
+        public AccountSyncService(ILogger<AccountSyncService> logger, IServiceScopeFactory scopeFactory, NotificationService notificationService, IMapper mapper)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _scopeFactory = scopeFactory ?? throw new ArgumentNullException(nameof(scopeFactory));
-            _commonContext = commonContext ?? throw new ArgumentNullException(nameof(commonContext));
+            _notificationService = notificationService ?? throw new ArgumentNullException(nameof(notificationService));
             _mapper = mapper ?? throw new ArgumentNullException(nameof(mapper));
         }
 
@@ -97,9 +97,7 @@ namespace Milavo.Offline.Services.Background
                                     try
                                     {
                                         // Fetch existing course from the repository
-                                        var databaseCourse = await courseRepository.GetCourseAsync(cloudCourse.ID);
-
-                                        Course course = databaseCourse;
+                                        Course course = await courseRepository.GetCourseAsync(cloudCourse.ID);
 
                                         bool isNewCourse = false;
 
@@ -127,9 +125,6 @@ namespace Milavo.Offline.Services.Background
                                         course.Intro = cloudCourse.Settings.Intro;
                                         course.Expires = accountResponse.Courses.FirstOrDefault(c => c.ID == course.ID)?.Expiry;
 
-                                        // Update course tags if necessary
-                                        course.Tags = cloudCourse.Tags;
-
                                         // Save the course
                                         if (isNewCourse)
                                         {
@@ -145,8 +140,7 @@ namespace Milavo.Offline.Services.Background
                                         // Handle chapters
                                         foreach (var cloudCourseChapter in cloudCourse.Chapters)
                                         {
-                                            var databaseChapter = await courseRepository.GetChapterAsync(cloudCourseChapter.ID);
-                                            Chapter chapter = databaseChapter;
+                                            Chapter chapter = await courseRepository.GetChapterAsync(cloudCourseChapter.ID);
 
                                             bool isNewChapter = false;
 
@@ -183,9 +177,7 @@ namespace Milavo.Offline.Services.Background
 
                                             foreach (var cloudUnit in cloudCourseChapter.Units)
                                             {
-                                                var databaseUnit = await courseRepository.GetUnitAsync(cloudUnit.ID);
-
-                                                Unit unit = databaseUnit;
+                                                Unit unit = await courseRepository.GetUnitAsync(cloudUnit.ID);
 
                                                 bool isNewUnit = false;
 
@@ -227,8 +219,7 @@ namespace Milavo.Offline.Services.Background
                                                 {
                                                     foreach (var cloudAttachment in cloudUnit.Attachments)
                                                     {
-                                                        var databaseAttachment = await courseRepository.GetAttachmentAsync(cloudAttachment.ID);
-                                                        Attachment attachment = databaseAttachment;
+                                                        Attachment attachment = await courseRepository.GetAttachmentAsync(cloudAttachment.ID);
 
                                                         bool isNewAttachment = false;
 
@@ -267,8 +258,7 @@ namespace Milavo.Offline.Services.Background
                                                 // Article
                                                 if (cloudUnit.Article != null)
                                                 {
-                                                    var databaseArticle = await courseRepository.GetArticleAsync(cloudUnit.Article.UID);
-                                                    Article article = databaseArticle;
+                                                    Article article = await courseRepository.GetArticleAsync(cloudUnit.Article.UID);
 
                                                     bool isNewArticle = false;
 
@@ -302,8 +292,7 @@ namespace Milavo.Offline.Services.Background
                                                 // Video
                                                 if (cloudUnit.Video != null)
                                                 {
-                                                    var databaseVideo = await courseRepository.GetVideoAsync(cloudUnit.Video.UID);
-                                                    Video video = databaseVideo;
+                                                    Video video = await courseRepository.GetVideoAsync(cloudUnit.Video.UID);
 
                                                     bool isNewVideo = false;
 
@@ -342,8 +331,7 @@ namespace Milavo.Offline.Services.Background
                                                 // Game
                                                 if (cloudUnit.Game != null)
                                                 {
-                                                    var databaseGame = await courseRepository.GetGameAsync(cloudUnit.Game.UID);
-                                                    Game game = databaseGame;
+                                                    Game game = await courseRepository.GetGameAsync(cloudUnit.Game.UID);
 
                                                     bool isNewGame = false;
 
@@ -381,8 +369,7 @@ namespace Milavo.Offline.Services.Background
                                                 // Exam
                                                 if (cloudUnit.Exam != null)
                                                 {
-                                                    var databaseExam = await courseRepository.GetExamAsync(cloudUnit.Exam.ID);
-                                                    Exam exam = databaseExam;
+                                                    Exam exam = await courseRepository.GetExamAsync(cloudUnit.Exam.ID);
 
                                                     bool isNewExam = false;
 
@@ -411,8 +398,7 @@ namespace Milavo.Offline.Services.Background
                                                     await courseRepository.SaveChangesAsync();
 
                                                     // Exam settings
-                                                    var databaseExamSettings = await courseRepository.GetExamSettingsAsync(cloudUnit.Exam.ID);
-                                                    var examSettings = databaseExamSettings;
+                                                    var examSettings = await courseRepository.GetExamSettingsAsync(cloudUnit.Exam.ID);
 
                                                     bool isNewExamSettings = false;
 
@@ -442,8 +428,7 @@ namespace Milavo.Offline.Services.Background
                                                     // Exam questions
                                                     foreach (var cloudQuestion in cloudUnit.Exam.Questions)
                                                     {
-                                                        var databaseQuestion = await courseRepository.GetExamQuestionAsync(exam.ID, cloudQuestion.ID);
-                                                        var question = databaseQuestion;
+                                                        var question = await courseRepository.GetExamQuestionAsync(exam.ID, cloudQuestion.ID);
 
                                                         bool isNewQuestion = false;
 
@@ -581,7 +566,7 @@ namespace Milavo.Offline.Services.Background
                                     course.Chapters = course.Chapters.OrderBy(c => c.SortID).ToList();
                                 }
 
-                                await _commonContext.UpdateAccountAsync(account);
+                                await _notificationService.UpdateAccountAsync(account);
                             }
                             catch (Exception ex)
                             {
@@ -589,7 +574,7 @@ namespace Milavo.Offline.Services.Background
                                 // other accounts to be synced in this pass.
                                 _logger.LogError(ex, $"An error occurred while syncing account {account.Name}.");
                             }
-                        };
+                        }
                     }
                     catch (Exception ex)
                     {

@@ -23,15 +23,15 @@ namespace Milavo.Offline.Services.Background
         /// </summary>
         private readonly ILogger<AccountSyncService> _logger;
         private readonly IServiceScopeFactory _scopeFactory;
-        private readonly NotificationService _commonContext;
+        private readonly NotificationService _notificationService;
 
         public CommandQueueService(ILogger<AccountSyncService> logger, 
             IServiceScopeFactory scopeFactory,
-            NotificationService commonContext)
+            NotificationService notificationService)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
             _scopeFactory = scopeFactory ?? throw new ArgumentNullException(nameof(scopeFactory));
-            _commonContext = commonContext ?? throw new ArgumentNullException(nameof(commonContext));
+            _notificationService = notificationService ?? throw new ArgumentNullException(nameof(notificationService));
         }
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
