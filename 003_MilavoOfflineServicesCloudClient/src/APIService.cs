@@ -589,7 +589,7 @@ public class APIService : IAPIService
                 }
                 _httpClient.DefaultRequestHeaders.Add("Authorization", $"Bearer {token}");
             }
-            var response = await _httpClient.GetAsync($"local-app/identity").ConfigureAwait(false);
+            var response = await _httpClient.GetAsync("local-app/identity").ConfigureAwait(false);
 
             if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
@@ -662,7 +662,7 @@ public class APIService : IAPIService
             }
             // The query is built by concatenation. A null ids array makes string.Join throw
             // ArgumentNullException before any request is sent.
-            var response = await _httpClient.GetAsync("local-app/courses/dates" + $"?ids=" + string.Join(",", ids)).ConfigureAwait(false);
+            var response = await _httpClient.GetAsync($"local-app/courses/dates?ids={string.Join(",", ids)}").ConfigureAwait(false);
 
             if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
@@ -790,7 +790,7 @@ public class APIService : IAPIService
                 _httpClient.DefaultRequestHeaders.Add("Authorization", $"Bearer {token}");
             }
 
-            var response = await _httpClient.GetAsync("local-app/courses" + $"?ids=" + string.Join(",", ids) + "").ConfigureAwait(false);
+            var response = await _httpClient.GetAsync($"local-app/courses?ids={string.Join(",", ids)}").ConfigureAwait(false);
 
             if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {

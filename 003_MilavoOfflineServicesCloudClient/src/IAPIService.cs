@@ -410,12 +410,12 @@ internal class APIService2 : IAPIService
             };
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-            using var resposne = await _client.SendAsync(request);
+            using var response = await _client.SendAsync(request);
             watch.Stop();
-            _logger.LogDebug("Status code {code}", resposne.StatusCode);
+            _logger.LogDebug("Status code {code}", response.StatusCode);
 
             // Timing is logged only after a 200 status, so failed exam posts log no duration.
-            if (resposne.StatusCode != System.Net.HttpStatusCode.OK)
+            if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 throw new Exception("Post exams failed");
             _logger.LogInformation("POST {path} finished in {ms}ms", route, watch.ElapsedMilliseconds);
 
@@ -465,15 +465,15 @@ internal class APIService2 : IAPIService
             using var request = new HttpRequestMessage(HttpMethod.Get, route + "?courseID=" + courseID);
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-            using var resposne = await _client.SendAsync(request);
+            using var response = await _client.SendAsync(request);
             watch.Stop();
 
-            _logger.LogDebug("Status code {code}", resposne.StatusCode);
+            _logger.LogDebug("Status code {code}", response.StatusCode);
 
             // The fallback has null lists, unlike the empty lists other getters return.
-            if (resposne.StatusCode != System.Net.HttpStatusCode.OK)
+            if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 return new UsagesResponse();
-            var result = await resposne.GetObjectAsync<UsagesResponse>();
+            var result = await response.GetObjectAsync<UsagesResponse>();
             _logger.LogInformation("POST {path} finished in {ms}ms", route, watch.ElapsedMilliseconds);
 
             return result;

@@ -31,7 +31,7 @@ public class CustomJsonConverter : JsonConverter<AccountResponse>
             var usersElement = root.GetProperty("users");
             foreach (var item in usersElement.EnumerateArray())
             {
-                var account = new AccountUser
+                var user = new AccountUser
                 {
                     Uid = Guid.Parse(item.GetProperty("uid").GetString()!),
                     TypeId = item.TryGetProperty("typeID", out var id) ? id.GetInt32() : null,
@@ -44,7 +44,7 @@ public class CustomJsonConverter : JsonConverter<AccountResponse>
                     Courses = item.TryGetProperty("courses", out var cs) ? JsonSerializer.Deserialize<List<int>>(cs.GetRawText()) : null
                 };
 
-                result.Users.Add(account);
+                result.Users.Add(user);
             }
 
             #endregion

@@ -9,7 +9,7 @@ namespace Milavo.Offline.Services.CloudClient.Models;
 public class UsagesResponse
 {
     [JsonPropertyName("syncs")]
-    public List<SyncResponse2> Syncs { get; set; } = null!;
+    public List<SyncedUnitResponse> Syncs { get; set; } = null!;
 
     [JsonPropertyName("completed")]
     public List<CompletedResponse> Completed { get; set; } = null!;
@@ -98,7 +98,7 @@ public class ExamSettings
 /// <summary>
 /// A unit in the account's sync set.
 /// </summary>
-public class SyncResponse2
+public class SyncedUnitResponse
 {
     [JsonPropertyName("unitID")]
     public int UnitID { get; set; }
