@@ -12,8 +12,8 @@ namespace Milavo.Offline.Services.Common
         {
             IConfiguration? configuration = services.BuildServiceProvider().GetService<IConfiguration>();
 
-            string typeDB = configuration?.GetValue<string>("DatabaseType") ?? "SQLITE";
-            if (typeDB.ToUpper() == "SQLSERVER")
+            string databaseType = configuration?.GetValue<string>("DatabaseType") ?? "SQLITE";
+            if (databaseType.ToUpper() == "SQLSERVER")
             {
                 services.AddDbContext<MainDbContext>(
                     options => options.UseSqlServer(configuration?.GetConnectionString("SqlServerConnection") ?? ""),

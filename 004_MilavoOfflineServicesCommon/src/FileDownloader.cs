@@ -83,7 +83,7 @@ namespace Milavo.Offline.Services.Common
                                         {
                                             // Report progress
                                             int progress = (int)(totalReadBytes * 100 / totalBytes);
-                                            if (progress != lastProgress && progress % 1 == 0)
+                                            if (progress != lastProgress)
                                             {
                                                 ProgressChanged?.Invoke(progress);
                                                 lastProgress = progress;

@@ -228,14 +228,14 @@ namespace Milavo.Offline.Services.Common.Repositories
             return await _context.Exams.FirstOrDefaultAsync(v => v.ID == examID);
         }
 
-        public async Task AddExamAsync(Exam game)
+        public async Task AddExamAsync(Exam exam)
         {
-            await _context.Exams.AddAsync(game);
+            await _context.Exams.AddAsync(exam);
         }
 
-        public async Task UpdateExamAsync(Exam game)
+        public async Task UpdateExamAsync(Exam exam)
         {
-            _context.Exams.Update(game);
+            _context.Exams.Update(exam);
         }
 
         /// <summary>
@@ -247,14 +247,14 @@ namespace Milavo.Offline.Services.Common.Repositories
             return await _context.ExamSettings.FirstOrDefaultAsync(v => v.ExamId == examID);
         }
 
-        public async Task AddExamSettingsAsync(ExamSettings game)
+        public async Task AddExamSettingsAsync(ExamSettings examSettings)
         {
-            await _context.ExamSettings.AddAsync(game);
+            await _context.ExamSettings.AddAsync(examSettings);
         }
 
-        public async Task UpdateExamSettingsAsync(ExamSettings game)
+        public async Task UpdateExamSettingsAsync(ExamSettings examSettings)
         {
-            _context.ExamSettings.Update(game);
+            _context.ExamSettings.Update(examSettings);
         }
 
 
@@ -275,14 +275,14 @@ namespace Milavo.Offline.Services.Common.Repositories
             return await _context.ExamQuestions.FirstOrDefaultAsync(v => v.ID == questionID && v.ExamId == examID);
         }
 
-        public async Task AddExamQuestionAsync(ExamQuestion game)
+        public async Task AddExamQuestionAsync(ExamQuestion examQuestion)
         {
-            await _context.ExamQuestions.AddAsync(game);
+            await _context.ExamQuestions.AddAsync(examQuestion);
         }
 
-        public async Task UpdateExamQuestionAsync(ExamQuestion game)
+        public async Task UpdateExamQuestionAsync(ExamQuestion examQuestion)
         {
-            _context.ExamQuestions.Update(game);
+            _context.ExamQuestions.Update(examQuestion);
         }
 
 

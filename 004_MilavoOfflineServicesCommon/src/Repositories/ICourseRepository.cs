@@ -48,23 +48,23 @@ public interface ICourseRepository
     Task UpdateGameAsync(Game game);
 	
 	Task<Exam> GetExamAsync(int examID);
-    Task AddExamAsync(Exam game);
-    Task UpdateExamAsync(Exam game);
+    Task AddExamAsync(Exam exam);
+    Task UpdateExamAsync(Exam exam);
 	
 	/// <summary>
 	/// Settings are fetched by exam ID because that is their primary key.
 	/// </summary>
 	Task<ExamSettings> GetExamSettingsAsync(int examID);
-    Task AddExamSettingsAsync(ExamSettings game);
-    Task UpdateExamSettingsAsync(ExamSettings game);
+    Task AddExamSettingsAsync(ExamSettings examSettings);
+    Task UpdateExamSettingsAsync(ExamSettings examSettings);
 	
 	Task<IEnumerable<ExamQuestion>> GetExamQuestionsAsync(int examID);
 	/// <summary>
 	/// Questions are addressed with both the exam and question ID.
 	/// </summary>
 	Task<ExamQuestion> GetExamQuestionAsync(int examID, int questionID);
-    Task AddExamQuestionAsync(ExamQuestion game);
-    Task UpdateExamQuestionAsync(ExamQuestion game);
+    Task AddExamQuestionAsync(ExamQuestion examQuestion);
+    Task UpdateExamQuestionAsync(ExamQuestion examQuestion);
 
     Task SaveChangesAsync();
 

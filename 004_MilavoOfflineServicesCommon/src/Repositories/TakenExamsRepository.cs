@@ -67,8 +67,8 @@ namespace Milavo.Offline.Services.Common.Repositories
         /// </summary>
         public async Task<int> GetNextLocalID() {
 
-            int maxID = Math.Min(await _context.TakenExams.MinAsync(te => (int?)te.ID) ?? 0, _context.TakenExams.Local.Min(te => (int?)te.ID) ?? 0);
-            return maxID - 13;
+            int minID = Math.Min(await _context.TakenExams.MinAsync(te => (int?)te.ID) ?? 0, _context.TakenExams.Local.Min(te => (int?)te.ID) ?? 0);
+            return minID - 13;
         }
 
         public async Task SaveChangesAsync()

@@ -65,12 +65,11 @@ namespace Milavo.Offline.Services.Common.Repositories
         }
 
         /// <summary>
-        /// Returns null when no user holds the token. The null-forgiving operator only affects
-        /// compile-time checks and does not change the query.
+        /// Returns null when no user holds the token.
         /// </summary>
         public async Task<User?> GetUserByTokenAsync(string token)
         {
-            return await _context.Users.FirstOrDefaultAsync(u => u.Token! == token);
+            return await _context.Users.FirstOrDefaultAsync(u => u.Token == token);
         }
     }
 }
