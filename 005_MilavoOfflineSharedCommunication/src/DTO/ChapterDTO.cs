@@ -30,7 +30,7 @@ namespace Milavo.Offline.Shared.Communication.DTO
         }
 
         /// <summary>
-        /// 数据模型的原有DTO中没有，动态计算
+        /// Not part of the data model; computed from Units.
         /// </summary>
         public int UnitCount { get => Units?.Count ?? 0; }
     }

@@ -2,8 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace Milavo.Offline.Shared.Communication.DTO;
 
-#pragma warning restore CS8618
-
 public partial class DTOBase : ObservableObject
 {
 

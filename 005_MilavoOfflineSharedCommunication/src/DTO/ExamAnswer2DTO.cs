@@ -1,4 +1,3 @@
-using Microsoft.AspNetCore.SignalR.Protocol;
 using System.Text.Json.Serialization;
 
 namespace Milavo.Offline.Shared.Communication.DTO

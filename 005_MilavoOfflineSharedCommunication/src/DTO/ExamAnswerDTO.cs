@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Microsoft.AspNetCore.SignalR;
 using System.Text.Json.Serialization;
 
 namespace Milavo.Offline.Shared.Communication.DTO

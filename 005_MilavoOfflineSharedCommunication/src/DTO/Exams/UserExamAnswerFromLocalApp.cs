@@ -3,7 +3,7 @@ using System;
 
 namespace Milavo.Offline.Shared.Communication.DTO.Exams;
 
-public class UserExamAsnwerFromLocalApp
+public class UserExamAnswerFromLocalApp
 {
   public int ExamQID { get; set; }
   public int CorrectTypeID { get; set; }

@@ -11,7 +11,7 @@ public class UserExamFromLocalApp
   /// <summary>
   /// Answers has no initializer, so it stays null until assigned; check it before iterating.
   /// </summary>
-  public List<UserExamAsnwerFromLocalApp> Answers { get; set; }
+  public List<UserExamAnswerFromLocalApp> Answers { get; set; }
   public int CourseID { get; set; }
   public int ExamID { get; set; }
 
