@@ -50,9 +50,9 @@ public partial class DataRepository : ObservableObject
     /// The value is the new online state reported by the client. Setting Online also raises change
     /// notices for both derived colour and label properties.
     /// </summary>
-    private void OnlineStatus(bool obj)
+    private void OnlineStatus(bool online)
     {
-       Online = obj;
+       Online = online;
     }
     /// <summary>
     /// Green when online and light red when offline, so bindings only need this one property.

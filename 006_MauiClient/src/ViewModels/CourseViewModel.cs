@@ -118,14 +118,14 @@ namespace MauiClient.ViewModels
         public UnitDTO Unit => Repo.Account.SelectedUnit;
 
         [RelayCommand]
-        void AttachmentTapped(AttachmentDTO obj)
+        void AttachmentTapped(AttachmentDTO attachment)
         {
             string serverPath = Path.Combine(AppContext.BaseDirectory, "Server");
             if (Directory.Exists(DebugServerPath))
             {
                 serverPath = DebugServerPath;
             }
-            var filePath = ResolveServerFile(serverPath, obj.Path);
+            var filePath = ResolveServerFile(serverPath, attachment.Path);
 
             if (filePath is null || !File.Exists(filePath))
             {
@@ -173,8 +173,8 @@ namespace MauiClient.ViewModels
                     // generated on every read, so each evaluation yields a distinct URL.
                     if (Unit?.Game is not null && !string.IsNullOrWhiteSpace(Unit.Game.Path))
                     {
-                        var Path = $"http://localhost:{Milavo.Offline.Shared.Communication.TenantTools.TenantPort}/games/{Unit.Game.Uid}/{Unit.Game.Source}&playId={Guid.NewGuid()}&gameId={Unit.Id}&playerId={Repo.Account?.SelectedUser?.Uid ?? Guid.Empty}";
-                        return Path;
+                        var gameUrl = $"http://localhost:{Milavo.Offline.Shared.Communication.TenantTools.TenantPort}/games/{Unit.Game.Uid}/{Unit.Game.Source}&playId={Guid.NewGuid()}&gameId={Unit.Id}&playerId={Repo.Account?.SelectedUser?.Uid ?? Guid.Empty}";
+                        return gameUrl;
                     }
 
 

@@ -3,13 +3,13 @@ using System.Windows.Input;
 
 namespace MauiClient.Views;
 
-public partial class MiniCourseView2 : ContentView
+public partial class MiniCourseView : ContentView
 {
     public static readonly BindableProperty CommandProperty =
-    BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MiniCourseView2));
+    BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MiniCourseView));
 
     public static readonly BindableProperty CommandParameterProperty =
-        BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MiniCourseView2));
+        BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MiniCourseView));
 
     public ICommand Command
     {
@@ -23,7 +23,7 @@ public partial class MiniCourseView2 : ContentView
         set => SetValue(CommandParameterProperty, value);
     }
 
-    public MiniCourseView2()
+    public MiniCourseView()
     {
         InitializeComponent();
         
