@@ -93,7 +93,7 @@ public class Program
                         app.UseRouting();
                         app.AddHubs();
 
-                        // This is where api enpoints will go
+                        // This is where api endpoints will go
                         app.UseEndpoints(endpoints =>
                         {
                             // Dictionary to track Start times for each user; requests change it concurrently
@@ -141,10 +141,10 @@ public class Program
                                             };
 
                                             // Save the JSON file to a directory
-                                            var outputDir = Path.Combine(FileTools.GetQueueFolder("games"), $"{dataToSend.uid}.json");
-                                            Directory.CreateDirectory(Path.GetDirectoryName(outputDir)); // Ensure directory exists
+                                            var outputPath = Path.Combine(FileTools.GetQueueFolder("games"), $"{dataToSend.uid}.json");
+                                            Directory.CreateDirectory(Path.GetDirectoryName(outputPath)); // Ensure directory exists
 
-                                            await File.WriteAllTextAsync(outputDir, JsonSerializer.Serialize(dataToSend));
+                                            await File.WriteAllTextAsync(outputPath, JsonSerializer.Serialize(dataToSend));
 
                                             gameStarts.TryRemove(key, out _);
                                         }
