@@ -75,7 +75,7 @@ public class CompletedQService : BackgroundService
                 var data = JsonSerializer.Deserialize<CompletedCommand>(fileContent, options);
                 if (data == null)
                 {
-                    throw new Exception("Failed to deserialize GameEventToCloud " + filePath);
+                    throw new Exception("Failed to deserialize CompletedCommand " + filePath);
                 }
 
                 var user = await userRepository.GetUserAsync(data.User);

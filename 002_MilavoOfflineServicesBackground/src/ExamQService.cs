@@ -75,7 +75,7 @@ public class ExamQService : BackgroundService
                 var data = JsonSerializer.Deserialize<UserExamFromLocalApp>(fileContent, options);
                 if (data == null)
                 {
-                    throw new Exception("Failed to deserialize GameEventToCloud " + filePath);
+                    throw new Exception("Failed to deserialize UserExamFromLocalApp " + filePath);
                 }
 
                 var user = await userRepository.GetUserAsync(data.UserUid);
