@@ -1,5 +1,6 @@
 // Stand-in for the cloud API that the station syncs with (the host that CloudApiHost names): the
-// routes that 003's APIService calls, under /v1/, and the file downloads that its lists point at.
+// routes that the cloud client's APIService calls, under /v1/, and the file downloads that its
+// lists point at.
 // Accounts, users and courses come from a data file (the DataFile setting, else data.json beside
 // this program), read again whenever the file changes; the files that units point at come from the
 // files folder beside it. Tokens, sync sets and the results that stations post live in memory.
