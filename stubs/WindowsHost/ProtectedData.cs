@@ -1,6 +1,6 @@
-// Stand-in for DPAPI (ProtectedData) off Windows, compiled into 004 there: the calls that
-// AESKeyManager makes. Data is encrypted with AES under a key derived from this machine's id, so,
-// as with the machine scope of DPAPI, any process on this machine can unprotect it.
+// Stand-in for DPAPI (ProtectedData) off Windows, compiled into the common part there: the calls
+// that AESKeyManager makes. Data is encrypted with AES under a key derived from this machine's id,
+// so, as with the machine scope of DPAPI, any process on this machine can unprotect it.
 namespace System.Security.Cryptography;
 
 internal enum DataProtectionScope

@@ -1,5 +1,5 @@
-// Stand-in for the Windows registry off Windows, compiled into 004 there: the members that
-// AESKeyManager calls. A key is a folder and a binary value a file, under the user's local
+// Stand-in for the Windows registry off Windows, compiled into the common part there: the members
+// that AESKeyManager calls. A key is a folder and a binary value a file, under the user's local
 // application-data folder, so a value written once comes back after a restart.
 namespace Microsoft.Win32;
 
