@@ -54,7 +54,7 @@ public class Station : IAsyncLifetime
         }
         File.Copy(Path.Combine(Output("stubs/CloudApi"), "data.json"), DataFile);
         if (Directory.Exists(ServiceFolder)) Directory.Delete(ServiceFolder, true);
-        CopyFolder(Output("007_MilavoOfflineServicesServer"), ServiceFolder);
+        CopyFolder(Output("Milavo.Offline.Services.Server"), ServiceFolder);
 
         _stub = Run(Output("stubs/CloudApi"), "CloudApi.dll", StubLog, new(),
             $"--urls {StubUrl} --DataFile={DataFile} --TokenLifetimeSeconds={TokenLifetimeSeconds}");
