@@ -122,7 +122,7 @@ public partial class UIExam : ObservableObject
     /// <summary>
     /// A null or false isLTR setting gives right-to-left layout.
     /// </summary>
-    public Microsoft.Maui.FlowDirection FlowDirection => BaseExam.Settings.isLTR == true ? Microsoft.Maui.FlowDirection.LeftToRight : Microsoft.Maui.FlowDirection.RightToLeft;
+    public Microsoft.Maui.FlowDirection FlowDirection => BaseExam.Settings.IsLTR == true ? Microsoft.Maui.FlowDirection.LeftToRight : Microsoft.Maui.FlowDirection.RightToLeft;
 
     public int TotalScore => Questions.Sum(q => q.Score);
 

@@ -14,15 +14,15 @@ public class VideoEnabledConverter : IValueConverter
 
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        if (value is not UnitDTO video)
+        if (value is not UnitDTO unit)
             return false;
 
         // Only video units with a video and a path are checked; anything else is disabled.
-        if (video.TypeId != 1 /*display video */ || video.Video == null || video.Video.Path == null )
+        if (unit.TypeId != 1 /*display video */ || unit.Video == null || unit.Video.Path == null )
             return false;
 
         // Asks the local video server to validate the video; only a 200 response enables it.
-        string url = $"http://localhost:{TenantTools.TenantPort}/{video.Video.Uid}/validate";
+        string url = $"http://localhost:{TenantTools.TenantPort}/{unit.Video.Uid}/validate";
 
         var request = new HttpRequestMessage(HttpMethod.Head, url);
         try

@@ -19,7 +19,7 @@ public class VideoPathConverter : IValueConverter
         if (value is not VideoDTO video || video.Path == null)
             return null;
         // Builds the HLS playlist address on the local server, keyed by the video Uid.
-        string path = String.Format($"http://localhost:{TenantTools.TenantPort}/{video.Uid}/video.m3u8");
+        string path = $"http://localhost:{TenantTools.TenantPort}/{video.Uid}/video.m3u8";
         return path;
     }
 
