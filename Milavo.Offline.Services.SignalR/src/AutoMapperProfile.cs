@@ -24,11 +24,11 @@ public class AutoMapperProfile : Profile
         CreateMap<Game, GameDTO>();
         CreateMap<Exam, ExamDTO>();
         CreateMap<ExamSettings, ExamSettingsDTO>();
-        // The entity keeps a question's answers as JSON items in the shape of ExamAnswer2DTO
+        // The entity keeps a question's answers as JSON items in the shape of ExamAnswerJsonDTO
         // (t, v, score), so Answers is built from AnswersJson.
         CreateMap<ExamQuestion, ExamQuestionDTO>()
-            .ForMember(d => d.Answers, o => o.MapFrom((s, d) => JsonSerializer.Deserialize<List<ExamAnswer2DTO>>(s.AnswersJson)));
-        CreateMap<ExamAnswer2DTO, ExamAnswerDTO>();
+            .ForMember(d => d.Answers, o => o.MapFrom((s, d) => JsonSerializer.Deserialize<List<ExamAnswerJsonDTO>>(s.AnswersJson)));
+        CreateMap<ExamAnswerJsonDTO, ExamAnswerDTO>();
         CreateMap<CompletedUnit, CompletedUnitDTO>();
         CreateMap<TakenExam, TakenExamDTO>();
     }

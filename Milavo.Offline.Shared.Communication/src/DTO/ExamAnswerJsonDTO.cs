@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace Milavo.Offline.Shared.Communication.DTO
 {
-    public class ExamAnswer2DTO : DTOBase
+    public class ExamAnswerJsonDTO : DTOBase
     {
         /// <summary>
         /// Serialized under the short JSON names "t" and "v", so renaming these keys breaks any
@@ -17,7 +17,7 @@ namespace Milavo.Offline.Shared.Communication.DTO
         [JsonPropertyName("score")]
         public int Score { get; set; }
 
-        public ExamAnswer2DTO() 
+        public ExamAnswerJsonDTO() 
         {
         }
     }
